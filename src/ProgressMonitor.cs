@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class ProgressMonitor : MonoBehaviour {
+
+    public GameObject progress;
+    public GameObject[] monitors;
+
+    public static bool inshare;
+
+    void Update()
+    {
+        // Progress shows while sharing or while any monitor is active. SetActive runs only when
+        // the state differs.
+        var instat = inshare;
+        for( int i = 0; i < monitors.Length; i++)
+        {
+            if( monitors[i].activeInHierarchy)
+            {
+                instat = true;
+            }
+        }
+
+        if( progress.activeInHierarchy != instat)
+            progress.SetActive(instat);
+    }
+}
