@@ -1,20 +1,15 @@
 using System;
 using UnityEngine;
-using UnityEngine.Experimental.Director;
 using AnimationClip = UnityEngine.AnimationClip;
-using AnimationCurve = UnityEngine.AnimationCurve;
 using AudioSource = UnityEngine.AudioSource;
-using Canvas = UnityEngine.Canvas;
 using Color = UnityEngine.Color;
 using GL = UnityEngine.GL;
 using Graphics = UnityEngine.Graphics;
 using Input = UnityEngine.Input;
-using Keyframe = UnityEngine.Keyframe;
 using KeyCode = UnityEngine.KeyCode;
 using Mathf = UnityEngine.Mathf;
 using Random = UnityEngine.Random;
 using RaycastHit = UnityEngine.RaycastHit;
-using Space = UnityEngine.Space;
 using Vector3 = UnityEngine.Vector3;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using DoubleExposurePuzzles;
 using OpenCVForUnity;
 using System.IO;
 using UnityEngine;

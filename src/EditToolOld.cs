@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DoubleExposurePuzzles;
 using MyExtensions;
 using OpenCVForUnity;
 using System;
@@ -149,6 +148,10 @@ public class EditToolOld : MonoBehaviour
 
     public void MoveOrScale(RectTransform myRect)
     {
+        if (Input.touchCount == 1)
+            MoveImage(myRect);
+        else if (Input.touchCount == 2)
+            ScaleImage(myRect);
     }
 
     public void CancelAllChanges()

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using SA.Pattern;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -913,6 +912,7 @@ public class Fight : MonoBehaviour
             else
             {
                 mouth_idx = stuffIdx;
+                PlayerPrefs.SetInt("mouth_stuff_idx", stuffIdx);
                 mpContrl.SelectMouthStuff(stuffIdx);
             }
         }
@@ -935,6 +935,7 @@ public class Fight : MonoBehaviour
             else
             {
                 hair_idx = stuffIdx;
+                PlayerPrefs.SetInt("hairs_stuff_idx", stuffIdx);
             }
         }
         else if (crazy_popups[2].activeInHierarchy)
@@ -956,6 +957,7 @@ public class Fight : MonoBehaviour
             else
             {
                 ear_idx = stuffIdx;
+                PlayerPrefs.SetInt("ears_stuff_idx", stuffIdx);
                 mpContrl.SelectEarStuff(stuffIdx);
             }
         }
@@ -979,6 +981,7 @@ public class Fight : MonoBehaviour
             else
             {
                 nose_idx = stuffIdx;
+                PlayerPrefs.SetInt("nose_stuff_idx", stuffIdx);
             }
         }
 

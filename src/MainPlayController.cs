@@ -5,7 +5,6 @@ using LocalizationSystem;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 /// <summary>
 /// Drives the face: plays the selected animation with its music, repeats the voice, and lets ears

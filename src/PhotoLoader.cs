@@ -4,7 +4,6 @@ using System.IO;
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using SA.Android.Utilities;
 
 public class PhotoLoader : MonoBehaviour
 {
