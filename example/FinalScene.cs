@@ -34,7 +34,7 @@ public static class FinalScene
         T Priced<T>(string n, Transform p) where T : Component { var t = Host.Add<T>(n, p); Img("Image", t.transform); return t; }
 
         // Services (kept across loads by their own Awake where the code says so)
-        Root("Downloader", null).AddComponent<Downloader>();
+        Root("Downloader").AddComponent<Downloader>();
         var shop = Root("ShopManager").AddComponent<ShopManager>();
         Root("GooglePaymentManager").AddComponent<GooglePaymentManager>();
         Root("ShowAdmob").AddComponent<ShowAdmob>();
@@ -157,22 +157,21 @@ public static class FinalScene
         var sound = Go("btn_sound", ui);
         sound.AddComponent<SoundOnOff>().off = Go("off", sound.transform);
 
-        // Extras panel (BlockTouch strip at the bottom); ExtrasPanel is internal to the game's assembly, so set by name
+        // Extras panel (BlockTouch strip at the bottom)
         var epGo = Go("ExtrasPanel", ui, typeof(BoxCollider));
         epGo.tag = "BlockTouch";
         epGo.layer = LayerMask.NameToLayer("GUI");
         epGo.transform.localPosition = new Vector3(0, -860, -100);
         epGo.GetComponent<BoxCollider>().size = new Vector3(1080, 200, 1);
         f.extras_panel = epGo;
-        var ep = epGo.AddComponent(Type.GetType("ExtrasPanel, Assembly-CSharp"));
-        void Set(string field, object v) => ep.GetType().GetField(field).SetValue(ep, v);
+        var ep = epGo.AddComponent<ExtrasPanel>();
         var ept = epGo.transform;
-        Set("ButtonMic", Img("btn_mic", Go("MicHolder", ept).transform));
+        ep.ButtonMic = Img("btn_mic", Go("MicHolder", ept).transform);
         var ages = new Toggle[4];
         for (int i = 0; i < 4; i++) ages[i] = Priced<Toggle>("age_" + i, ept);
-        Set("Level2Toggles", ages);
+        ep.Level2Toggles = ages;
         var level3Panel = Rect("Level3Panel", ept, 600, 120);
-        Set("Level3ButtonPanel", level3Panel);
+        ep.Level3ButtonPanel = level3Panel;
         var choice = Go("ChoicePanel", level3Panel);
         var choiceContent = Go("Content", choice.transform);
         var extras = new Toggle[10];
@@ -183,17 +182,17 @@ public static class FinalScene
             Txt("Text", Go("PriceTag", Img("Image", extras[i].transform).transform).transform);
             Txt("Label", extras[i].transform);
         }
-        Set("Level3Toggles", extras);
+        ep.Level3Toggles = extras;
         var voices = new Button[6];
         for (int i = 0; i < 6; i++) voices[i] = Priced<Button>("level4_" + i, ept);
-        Set("Level4Buttons", voices);
-        Set("NormalVoiceToggle", Priced<Toggle>("NormalVoice", ept));
-        Set("MaskText", Txt("MaskText", ept));
-        Set("TapHereText", Go("TapHere", ept));
-        Set("SaveSuccessfulPopup", Off(Go("SaveSuccessful", ept)));
+        ep.Level4Buttons = voices;
+        ep.NormalVoiceToggle = Priced<Toggle>("NormalVoice", ept);
+        ep.MaskText = Txt("MaskText", ept);
+        ep.TapHereText = Go("TapHere", ept);
+        ep.SaveSuccessfulPopup = Off(Go("SaveSuccessful", ept));
         var slider = Host.Add<Slider>("Pitch", ept);
         slider.minValue = 0.5f; slider.maxValue = 2f; slider.value = 1.3f;
-        Set("Slider1", slider);
+        ep.Slider1 = slider;
         var question = Txt("Question", ept);
         var rs = question.gameObject.AddComponent<RandomString>();
         rs.Label = question; rs.ChoicePanel = choice; rs.ChoicePanelContent = choiceContent;
