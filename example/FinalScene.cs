@@ -60,6 +60,7 @@ public static class FinalScene
         shop.lolsLabel = Txt("txt_lolscnt", ui);
 
         // Fight, its fists and legs, and its popups
+        var tapGo = Root("TapCool"); // made before Fight: its Update reads the tap before Fight.Update takes it
         var fightGo = Root("Fight", null, typeof(AudioSource));
         var f = fightGo.AddComponent<Fight>();
         f.IsFightMode = true;
@@ -161,7 +162,7 @@ public static class FinalScene
         var epGo = Go("ExtrasPanel", ui, typeof(BoxCollider));
         epGo.tag = "BlockTouch";
         epGo.layer = LayerMask.NameToLayer("GUI");
-        epGo.transform.localPosition = new Vector3(0, -860, -100);
+        epGo.transform.localPosition = new Vector3(0, -860, -5);
         epGo.GetComponent<BoxCollider>().size = new Vector3(1080, 200, 1);
         f.extras_panel = epGo;
         var ep = epGo.AddComponent<ExtrasPanel>();
@@ -294,7 +295,6 @@ public static class FinalScene
         vms.statusSpot = Img("StatusSpot", ui);
 
         // First-run tap tutorial
-        var tapGo = Root("TapCool");
         var tap = tapGo.AddComponent<TapCool>();
         tap.txt = Go("txt", tapGo.transform).AddComponent<TextMesh>();
         tap.shadow = Go("shadow", tapGo.transform).AddComponent<TextMesh>();

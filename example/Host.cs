@@ -42,6 +42,7 @@ public static class Host
         for (float t = 0; t < seconds; t += dt)
         {
             if (done()) return true;
+            if (WWW.Pending > 0) System.Threading.Thread.Sleep((int)(dt * 1000)); // a frame lasts dt while downloads run
             PlayerLoop.Tick(dt);
         }
         return done();

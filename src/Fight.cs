@@ -634,7 +634,7 @@ public class Fight : MonoBehaviour
 
         AudioClip sfx = null;
 
-        bool bhit = true;
+        bool bhit = ha.Hit(5);
         int sfxidx = 5;
 
         if (state == STATE.START || freehitcnt > 0)
@@ -829,7 +829,7 @@ public class Fight : MonoBehaviour
 
     public void PlayAnimationWithCurrentMusic()
     {
-        mpContrl.PlaySelectedAnim();
+        mpContrl.PlaySelectedMusicAndAnimationWithIdx(selected_music_idx);
     }
 
     public void ReplayAnim()
@@ -1228,8 +1228,8 @@ public class Fight : MonoBehaviour
 
     private GameObject shop_from;
     /// <summary>
-    /// Wraps the stamp text to lines of 16 characters. maxLen grows by the length already built, so
-    /// it acts as the end position of the current line, not a width.
+    /// Wraps the stamp text to lines of 16 characters. maxLen is the end position of the current
+    /// line, 16 past its start, not a width.
     /// </summary>
     private string ProcessText(string txtToProcess)
     {
@@ -1244,7 +1244,7 @@ public class Fight : MonoBehaviour
             result = sentenceWords[0].Substring(0, 16) + "\n";
             if (sentenceWords[0].Length >= 32)
             {
-                result += sentenceWords[0].Substring(15, 16);
+                result += sentenceWords[0].Substring(16, 16);
             }
             else
             {
@@ -1303,7 +1303,7 @@ public class Fight : MonoBehaviour
                     }
                     lineCounter++;
                     result = result.Trim() + "\n";
-                    maxLen += result.Length;
+                    maxLen = result.Length + 16;
                     if (result.Length + sentenceWords[i].Length <= maxLen)
                     {
                         if ((sentenceWords[i].Length + result.Length) == maxLen)

@@ -115,9 +115,8 @@ public class MainController : MonoBehaviour
 				// writing the entry.
 				if (float.Parse(anim_arr [1]) <= this.timer) {
 					PlayAnim (anim_arr [0]);
-					// After RemoveAt the next entry moves to index i and is skipped until the next
-					// frame.
-					anim_temp.RemoveAt (i);
+					// After RemoveAt the next entry moves to index i, so i steps back to check it next.
+					anim_temp.RemoveAt (i--);
 				} else {
 					break;
 				}

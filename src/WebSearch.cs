@@ -199,11 +199,13 @@ public class WebSearch : MonoBehaviour
         }
 
         WaitTextGameObject.SetActive(false);
+        nextB.SetActive(_linkCount < LinksOfTheImages.Count);
 
         // Records where the page ended so a later "previous" can step back from it.
         if (_linkCount > WebImages.Count)
         {
             _tempCount = _linkCount;
+            previousB.SetActive(true);
         }
     }
 

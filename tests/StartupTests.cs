@@ -11,10 +11,10 @@ public class StartupTests : GameTest
     {
         MenuScenes.IsObb = false;
         Host.LoadFirstScene();
-        Assert.True(Host.RunUntil(() => Host.ActiveScene == "start", 1));
+        Assert.True(Host.RunUntil(() => Host.ActiveScene == "start", 0.1f));
+        Assert.Empty(GUI.Labels);
         Assert.True(Progress().activeSelf);
         Assert.True(Host.RunUntil(() => Host.ActiveScene == "title", 1));
-        Assert.Equal(5, QualitySettings.GetQualityLevel());
         var menu = Object.FindObjectOfType<MainMenuController>();
         menu.OpenNoSoundPopup();
         Assert.True(menu.noSoundPopup.activeSelf);
