@@ -107,11 +107,6 @@ namespace GoogleMobileAds.Api
             });
         }
 
-        public bool IsLoaded()
-        {
-            return loaded;
-        }
-
         public void Show()
         {
             if (!loaded || IsDestroyed)

@@ -24,12 +24,6 @@ public class GallerySaveResult
 {
     public bool IsSucceeded { get; }
     public string imagePath { get; }
-
-    public GallerySaveResult(bool succeeded, string imagePath)
-    {
-        IsSucceeded = succeeded;
-        this.imagePath = imagePath;
-    }
 }
 
 public class AndroidCamera : MonoBehaviour

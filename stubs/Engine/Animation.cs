@@ -104,19 +104,6 @@ namespace UnityEngine
             states.Add(new AnimationState { name = newName, clip = clip });
         }
 
-        public bool isPlaying { get { return states.Exists(x => x.enabled); } }
-
-        public bool IsPlaying(string name)
-        {
-            var s = this[name];
-            return s != null && s.enabled;
-        }
-
-        public bool Play()
-        {
-            return clip != null && Play(clip.name);
-        }
-
         public bool Play(string animation)
         {
             var s = this[animation];
@@ -141,11 +128,6 @@ namespace UnityEngine
         public void CrossFade(string animation, float fadeLength = 0.3f)
         {
             Play(animation);
-        }
-
-        public void Stop()
-        {
-            foreach (var s in states) { s.enabled = false; s.time = 0; }
         }
 
         private static void Advance(float deltaTime)

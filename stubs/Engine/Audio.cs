@@ -102,12 +102,6 @@ namespace UnityEngine
             set { position = _clip == null ? 0 : Math.Clamp(value, 0, _clip.samples - 1); }
         }
 
-        public float time
-        {
-            get { return _clip == null ? 0f : (float)(position / _clip.frequency); }
-            set { timeSamples = _clip == null ? 0 : (int)(value * _clip.frequency); }
-        }
-
         public void Play()
         {
             Register(this);
@@ -286,11 +280,6 @@ namespace UnityEngine
         public static void End(string deviceName)
         {
             if (Known(deviceName)) recording = false;
-        }
-
-        public static bool IsRecording(string deviceName)
-        {
-            return Known(deviceName) && recording;
         }
 
         public static int GetPosition(string deviceName)

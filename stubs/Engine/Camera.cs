@@ -17,7 +17,6 @@ namespace UnityEngine
 
         // Width over height of the screen, unless set (ResetAspect goes back to the screen's).
         public float aspect { get => aspectSet ?? (float)pixelWidth / pixelHeight; set => aspectSet = value; }
-        public void ResetAspect() => aspectSet = null;
 
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;

@@ -31,7 +31,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; private set; }
-        public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
         public bool activeSelf => active;
@@ -169,9 +168,6 @@ namespace UnityEngine
 
         public static GameObject[] FindGameObjectsWithTag(string tag) =>
             World.all.FindAll(g => Alive(g) && g.activeInHierarchy && g.tag == tag).ToArray();
-
-        public static GameObject FindWithTag(string tag) =>
-            World.all.Find(g => Alive(g) && g.activeInHierarchy && g.tag == tag);
     }
 
     public class Component : Object
@@ -188,14 +184,9 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => go.tag == tag;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public Component GetComponent(string type) => go.GetComponent(type);
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
-        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public void SendMessage(string methodName) => go.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component

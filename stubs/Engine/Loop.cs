@@ -83,8 +83,6 @@ namespace UnityEngine
             finally { World.EndBuild(); }
         }
 
-        public static void ApplicationPause(bool paused) => World.Send("OnApplicationPause", paused);
-
         public static void ApplicationQuit() => World.Send("OnApplicationQuit", null);
 
         public static void Reset()

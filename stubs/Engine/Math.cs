@@ -14,57 +14,18 @@ namespace UnityEngine
 
         public static Vector2 zero => new Vector2(0f, 0f);
         public static Vector2 one => new Vector2(1f, 1f);
-        public static Vector2 up => new Vector2(0f, 1f);
-        public static Vector2 down => new Vector2(0f, -1f);
-        public static Vector2 left => new Vector2(-1f, 0f);
-        public static Vector2 right => new Vector2(1f, 0f);
 
-        public float this[int index]
-        {
-            get => index == 0 ? x : index == 1 ? y : throw new IndexOutOfRangeException("Invalid Vector2 index!");
-            set { if (index == 0) x = value; else if (index == 1) y = value; else throw new IndexOutOfRangeException("Invalid Vector2 index!"); }
-        }
-
-        public float sqrMagnitude => x * x + y * y;
         public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
-        public Vector2 normalized
-        {
-            get { var v = this; v.Normalize(); return v; }
-        }
-
-        public void Normalize()
-        {
-            float m = magnitude;
-            if (m > 1E-05f) this /= m; else this = zero;
-        }
-
-        public void Set(float newX, float newY) { x = newX; y = newY; }
-
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Vector2 LerpUnclamped(Vector2 a, Vector2 b, float t) => new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t);
-        public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-
-        public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
-        {
-            Vector2 d = target - current;
-            float m = d.magnitude;
-            if (m <= maxDistanceDelta || m == 0f) return target;
-            return current + d / m * maxDistanceDelta;
-        }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-        public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
-        public static Vector2 operator /(Vector2 a, Vector2 b) => new Vector2(a.x / b.x, a.y / b.y);
         public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
         public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-        public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
         public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-        public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-        public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
@@ -86,12 +47,7 @@ namespace UnityEngine
 
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
-        public static Vector3 up => new Vector3(0f, 1f, 0f);
-        public static Vector3 down => new Vector3(0f, -1f, 0f);
-        public static Vector3 left => new Vector3(-1f, 0f, 0f);
-        public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
-        public static Vector3 back => new Vector3(0f, 0f, -1f);
 
         public float this[int index]
         {
@@ -122,51 +78,18 @@ namespace UnityEngine
 
         public Vector3 normalized => Normalize(this);
 
-        public void Normalize() { this = Normalize(this); }
-
         public static Vector3 Normalize(Vector3 value)
         {
             float m = value.magnitude;
             return m > 1E-05f ? value / m : zero;
         }
 
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) =>
             new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-        public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) =>
-            new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float s = Dot(onNormal, onNormal);
-            return s < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / s);
-        }
-
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float d = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (d < 1E-15f) return 0f;
-            return (float)Math.Acos(Mathf.Clamp(Dot(from, to) / d, -1f, 1f)) * Mathf.Rad2Deg;
-        }
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 d = target - current;
-            float m = d.magnitude;
-            if (m <= maxDistanceDelta || m == 0f) return target;
-            return current + d / m * maxDistanceDelta;
-        }
-
-        public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-        public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
@@ -187,51 +110,12 @@ namespace UnityEngine
         public float w;
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
-
-        public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
-        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-                }
-            }
-        }
 
         public float sqrMagnitude => x * x + y * y + z * z + w * w;
-        public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 
-        public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
         public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-        public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-        public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
         public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
         public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
-
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-        public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-        public static implicit operator Vector4(Vector2 v) => new Vector4(v.x, v.y, 0f, 0f);
-        public static implicit operator Vector2(Vector4 v) => new Vector2(v.x, v.y);
 
         public bool Equals(Vector4 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Vector4 v && Equals(v);
@@ -301,14 +185,6 @@ namespace UnityEngine
             return a >= 360f || a == 0f ? 0f : a;
         }
 
-        public static Quaternion AngleAxis(float angle, Vector3 axis)
-        {
-            Vector3 n = axis.normalized;
-            double h = angle * Mathf.Deg2Rad * 0.5;
-            float s = (float)Math.Sin(h);
-            return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             float n = Dot(q, q);
@@ -317,80 +193,6 @@ namespace UnityEngine
         }
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
-
-        public static Quaternion Normalize(Quaternion q)
-        {
-            float m = (float)Math.Sqrt(Dot(q, q));
-            return m < Mathf.Epsilon ? identity : new Quaternion(q.x / m, q.y / m, q.z / m, q.w / m);
-        }
-
-        public Quaternion normalized => Normalize(this);
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            float cos = Dot(a, b);
-            if (cos < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); cos = -cos; }
-            float ka, kb;
-            if (cos > 0.9995f) { ka = 1f - t; kb = t; }
-            else
-            {
-                double theta = Math.Acos(cos), sin = Math.Sin(theta);
-                ka = (float)(Math.Sin((1 - t) * theta) / sin);
-                kb = (float)(Math.Sin(t * theta) / sin);
-            }
-            return Normalize(new Quaternion(a.x * ka + b.x * kb, a.y * ka + b.y * kb, a.z * ka + b.z * kb, a.w * ka + b.w * kb));
-        }
-
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            Vector3 f = forward.normalized;
-            if (f == Vector3.zero) return identity;
-            Vector3 r = Vector3.Cross(upwards, f).normalized;
-            if (r == Vector3.zero) r = Vector3.Cross(Math.Abs(f.y) < 0.9f ? Vector3.up : Vector3.right, f).normalized;
-            Vector3 u = Vector3.Cross(f, r);
-            // Columns of the rotation matrix are r, u, f.
-            float m00 = r.x, m01 = u.x, m02 = f.x;
-            float m10 = r.y, m11 = u.y, m12 = f.y;
-            float m20 = r.z, m21 = u.z, m22 = f.z;
-            return FromMatrix(m00, m01, m02, m10, m11, m12, m20, m21, m22);
-        }
-
-        internal static Quaternion FromMatrix(float m00, float m01, float m02, float m10, float m11, float m12, float m20, float m21, float m22)
-        {
-            float trace = m00 + m11 + m22;
-            Quaternion q;
-            if (trace > 0f)
-            {
-                float s = (float)Math.Sqrt(trace + 1f) * 2f;
-                q = new Quaternion((m21 - m12) / s, (m02 - m20) / s, (m10 - m01) / s, 0.25f * s);
-            }
-            else if (m00 > m11 && m00 > m22)
-            {
-                float s = (float)Math.Sqrt(1f + m00 - m11 - m22) * 2f;
-                q = new Quaternion(0.25f * s, (m01 + m10) / s, (m02 + m20) / s, (m21 - m12) / s);
-            }
-            else if (m11 > m22)
-            {
-                float s = (float)Math.Sqrt(1f + m11 - m00 - m22) * 2f;
-                q = new Quaternion((m01 + m10) / s, 0.25f * s, (m12 + m21) / s, (m02 - m20) / s);
-            }
-            else
-            {
-                float s = (float)Math.Sqrt(1f + m22 - m00 - m11) * 2f;
-                q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
-            }
-            return Normalize(q);
-        }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(
             a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -410,9 +212,6 @@ namespace UnityEngine
                 v.z + q.w * tz + (q.x * ty - q.y * tx));
         }
 
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
         public bool Equals(Quaternion other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
         public override bool Equals(object other) => other is Quaternion q && Equals(q);
         public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
@@ -427,15 +226,6 @@ namespace UnityEngine
         public float m02, m12, m22, m32;
         public float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-        {
-            m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-            m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-            m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-            m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-        }
-
-        public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
 
         public float this[int row, int column]
@@ -471,26 +261,6 @@ namespace UnityEngine
         }
 
         public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
-
-        public void SetRow(int index, Vector4 row)
-        {
-            this[index, 0] = row.x; this[index, 1] = row.y; this[index, 2] = row.z; this[index, 3] = row.w;
-        }
-
-        public static Matrix4x4 Translate(Vector3 v)
-        {
-            var m = identity;
-            m.m03 = v.x; m.m13 = v.y; m.m23 = v.z;
-            return m;
-        }
-
-        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
 
         public static Matrix4x4 Rotate(Quaternion q)
         {
@@ -513,118 +283,6 @@ namespace UnityEngine
             m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
             return m;
         }
-
-        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-        // OpenGL-style projection as Unity builds it: camera looks down -z, clip z in -1..1.
-        public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-        {
-            float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad * 0.5f);
-            var m = new Matrix4x4();
-            m.m00 = f / aspect;
-            m.m11 = f;
-            m.m22 = (zFar + zNear) / (zNear - zFar);
-            m.m23 = 2f * zFar * zNear / (zNear - zFar);
-            m.m32 = -1f;
-            return m;
-        }
-
-        public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-        {
-            var m = identity;
-            m.m00 = 2f / (right - left);
-            m.m11 = 2f / (top - bottom);
-            m.m22 = -2f / (zFar - zNear);
-            m.m03 = -(right + left) / (right - left);
-            m.m13 = -(top + bottom) / (top - bottom);
-            m.m23 = -(zFar + zNear) / (zFar - zNear);
-            return m;
-        }
-
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
-        }
-
-        public Matrix4x4 inverse => Inverse(this);
-
-        public static Matrix4x4 Inverse(Matrix4x4 m)
-        {
-            // Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero, as in Unity.
-            var a = new double[4, 8];
-            for (int r = 0; r < 4; r++)
-            {
-                for (int c = 0; c < 4; c++) a[r, c] = m[r, c];
-                a[r, 4 + r] = 1.0;
-            }
-            for (int col = 0; col < 4; col++)
-            {
-                int pivot = col;
-                for (int r = col + 1; r < 4; r++)
-                    if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col])) pivot = r;
-                if (Math.Abs(a[pivot, col]) < 1e-12) return zero;
-                if (pivot != col)
-                    for (int c = 0; c < 8; c++) { double t = a[col, c]; a[col, c] = a[pivot, c]; a[pivot, c] = t; }
-                double p = a[col, col];
-                for (int c = 0; c < 8; c++) a[col, c] /= p;
-                for (int r = 0; r < 4; r++)
-                {
-                    if (r == col) continue;
-                    double f = a[r, col];
-                    if (f == 0.0) continue;
-                    for (int c = 0; c < 8; c++) a[r, c] -= f * a[col, c];
-                }
-            }
-            var result = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++)
-                    result[r, c] = (float)a[r, 4 + c];
-            return result;
-        }
-
-        public bool isIdentity => this == identity;
-
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-            float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-            float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            w = 1f / w;
-            return new Vector3(x * w, y * w, z * w);
-        }
-
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
-
-        public Vector3 MultiplyVector(Vector3 v) => new Vector3(
-            m00 * v.x + m01 * v.y + m02 * v.z,
-            m10 * v.x + m11 * v.y + m12 * v.z,
-            m20 * v.x + m21 * v.y + m22 * v.z);
-
-        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
-        {
-            var m = new Matrix4x4();
-            for (int r = 0; r < 4; r++)
-                for (int c = 0; c < 4; c++)
-                    m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
-            return m;
-        }
-
-        public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
-            m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-            m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-            m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-            m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
 
         public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
         {
@@ -664,54 +322,17 @@ namespace UnityEngine
         public static Color green => new Color(0f, 1f, 0f, 1f);
         public static Color blue => new Color(0f, 0f, 1f, 1f);
         public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color magenta => new Color(1f, 0f, 1f, 1f);
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return r;
-                    case 1: return g;
-                    case 2: return b;
-                    case 3: return a;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: r = value; break;
-                    case 1: g = value; break;
-                    case 2: b = value; break;
-                    case 3: a = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Color index(" + index + ")!");
-                }
-            }
-        }
-
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
 
         public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
         public static Color LerpUnclamped(Color a, Color b, float t) =>
             new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
 
         public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        public static Color operator *(float d, Color a) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
         public static Color operator /(Color a, float d) => new Color(a.r / d, a.g / d, a.b / d, a.a / d);
         public static bool operator ==(Color a, Color b) => (Vector4)a == (Vector4)b;
         public static bool operator !=(Color a, Color b) => !(a == b);
 
         public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
         public bool Equals(Color other) => r.Equals(other.r) && g.Equals(other.g) && b.Equals(other.b) && a.Equals(other.a);
         public override bool Equals(object other) => other is Color c && Equals(c);
@@ -728,17 +349,6 @@ namespace UnityEngine
 
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-        static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-        }
-
         public bool Equals(Color32 other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color32 c && Equals(c);
         public override int GetHashCode() => r | (g << 8) | (b << 16) | (a << 24);
@@ -753,46 +363,16 @@ namespace UnityEngine
         float m_Height;
 
         public Rect(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
-        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-        public Rect(Rect source) : this(source.x, source.y, source.width, source.height) { }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-        public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
         public float x { get => m_XMin; set => m_XMin = value; }
         public float y { get => m_YMin; set => m_YMin = value; }
         public float width { get => m_Width; set => m_Width = value; }
         public float height { get => m_Height; set => m_Height = value; }
 
-        public Vector2 position
-        {
-            get => new Vector2(m_XMin, m_YMin);
-            set { m_XMin = value.x; m_YMin = value.y; }
-        }
-
         public Vector2 size
         {
             get => new Vector2(m_Width, m_Height);
             set { m_Width = value.x; m_Height = value.y; }
-        }
-
-        public Vector2 center
-        {
-            get => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-            set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
-        }
-
-        public Vector2 min
-        {
-            get => new Vector2(xMin, yMin);
-            set { xMin = value.x; yMin = value.y; }
-        }
-
-        public Vector2 max
-        {
-            get => new Vector2(xMax, yMax);
-            set { xMax = value.x; yMax = value.y; }
         }
 
         // Setting a min or max edge moves that edge only; the opposite edge stays.
@@ -819,16 +399,6 @@ namespace UnityEngine
             get => Math.Max(m_YMin, m_YMin + m_Height);
             set => m_Height = value - m_YMin;
         }
-
-        public void Set(float x, float y, float width, float height) { m_XMin = x; m_YMin = y; m_Width = width; m_Height = height; }
-
-        public bool Contains(Vector2 point) =>
-            point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-
-        public bool Contains(Vector3 point) => Contains((Vector2)point);
-
-        public bool Overlaps(Rect other) =>
-            other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
 
         public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);
@@ -858,47 +428,18 @@ namespace UnityEngine
     {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
-        public const float NegativeInfinity = float.NegativeInfinity;
         public const float Deg2Rad = PI * 2f / 360f;
         public const float Rad2Deg = 1f / Deg2Rad;
-        public static readonly float Epsilon = float.Epsilon;
 
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Tan(float f) => (float)Math.Tan(f);
-        public static float Asin(float f) => (float)Math.Asin(f);
-        public static float Acos(float f) => (float)Math.Acos(f);
-        public static float Atan(float f) => (float)Math.Atan(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
-        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Exp(float power) => (float)Math.Exp(power);
-        public static float Log(float f) => (float)Math.Log(f);
-        public static float Log10(float f) => (float)Math.Log10(f);
         public static float Abs(float f) => Math.Abs(f);
-        public static int Abs(int value) => Math.Abs(value);
         public static float Sign(float f) => f >= 0f ? 1f : -1f;
 
         public static float Min(float a, float b) => a < b ? a : b;
-        public static int Min(int a, int b) => a < b ? a : b;
         public static float Max(float a, float b) => a > b ? a : b;
-        public static int Max(int a, int b) => a > b ? a : b;
-
-        public static float Min(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-            return m;
-        }
-
-        public static float Max(params float[] values)
-        {
-            if (values.Length == 0) return 0f;
-            float m = values[0];
-            for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-            return m;
-        }
 
         // Unity rounds halves to even, as Math.Round does.
         public static float Round(float f) => (float)Math.Round(f);
@@ -934,13 +475,6 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = -2f * t * t * t + 3f * t * t;
-            return to * t + from * (1f - t);
-        }
-
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
         public static float PingPong(float t, float length)
@@ -948,9 +482,6 @@ namespace UnityEngine
             t = Repeat(t, length * 2f);
             return length - Math.Abs(t - length);
         }
-
-        public static bool Approximately(float a, float b) =>
-            Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 
         static int[] perm;
 
@@ -999,8 +530,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         // Integer form: min inclusive, max exclusive (min when max <= min).
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
 
@@ -1009,17 +538,6 @@ namespace UnityEngine
         {
             float t = (float)(rng.Next(0, 16777217) / 16777216.0);
             return min + (max - min) * t;
-        }
-
-        public static float value => Range(0f, 1f);
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                double a = rng.NextDouble() * Math.PI * 2, r = Math.Sqrt(rng.NextDouble());
-                return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r));
-            }
         }
     }
 }

@@ -31,18 +31,6 @@ namespace UnityEngine
             if (routine != null && ReferenceEquals(routine.owner, this)) routine.done = true;
         }
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var c in Scheduler.running)
-                if (ReferenceEquals(c.owner, this) && c.routine == routine) c.done = true;
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var c in Scheduler.running)
-                if (ReferenceEquals(c.owner, this) && c.methodName == methodName) c.done = true;
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in Scheduler.running)
@@ -56,9 +44,6 @@ namespace UnityEngine
 
         public void CancelInvoke(string methodName) =>
             Scheduler.invokes.RemoveAll(i => ReferenceEquals(i.owner, this) && i.methodName == methodName);
-
-        public bool IsInvoking(string methodName) =>
-            Scheduler.invokes.Exists(i => ReferenceEquals(i.owner, this) && i.methodName == methodName);
     }
 
     public class YieldInstruction { }

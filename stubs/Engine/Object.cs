@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public virtual string name { get => objectName; set => objectName = value; }
 
-        public int GetInstanceID() => id;
-
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         protected internal virtual Object CloneObject() => (Object)MemberwiseClone();
@@ -57,7 +55,6 @@ namespace UnityEngine
         }
 
         public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
         public static void DestroyImmediate(Object obj) => DestroyNow(obj);
 
@@ -112,26 +109,7 @@ namespace UnityEngine
             }
         }
 
-        public static Object Instantiate(Object original) => Clone(original, null, false, null);
-
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null);
-
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) =>
-            Clone(original, parent, worldPositionStays, null);
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) =>
-            Clone(original, null, false, (position, rotation));
-
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent) where T : Object =>
-            (T)Clone(original, parent, false, null);
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Clone(original, parent, worldPositionStays, null);
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Clone(original, null, false, (position, rotation));
 
         static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3 pos, Quaternion rot)? place)
         {

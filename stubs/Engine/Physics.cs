@@ -46,14 +46,12 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
         public Collider collider { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public static class Physics
     {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-        public const int AllLayers = ~0;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers)

@@ -1,6 +1,6 @@
 // Stand-in for Unity's shaders, materials, renderers and meshes: Shader (by name), Material (named properties kept and
 // readable), Renderer/MeshRenderer/SkinnedMeshRenderer/SpriteRenderer (shared materials, per-renderer material copy,
-// sorting), Mesh (vertices, triangles, normals from RecalculateNormals), MeshFilter (per-object mesh copy), TextMesh.
+// sorting), Mesh (vertices, RecalculateNormals), MeshFilter (per-object mesh copy), TextMesh.
 using System;
 using System.Collections.Generic;
 
@@ -45,13 +45,10 @@ namespace UnityEngine
 
         T Get<T>(string name, T fallback) => properties.TryGetValue(name, out var v) && v is T t ? t : fallback;
 
-        public bool HasProperty(string name) => properties.ContainsKey(name);
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetColor(string name, Color value) => properties[name] = value;
         public Color GetColor(string name) => Get(name, name == "_Color" ? new Color(1f, 1f, 1f, 1f) : new Color(0f, 0f, 0f, 0f));
-        public void SetFloat(string name, float value) => properties[name] = value;
-        public float GetFloat(string name) => Get(name, 0f);
         public void SetMatrix(string name, Matrix4x4 value) => properties[name] = value;
         public Matrix4x4 GetMatrix(string name) => Get(name, Matrix4x4.identity);
 
@@ -68,7 +65,6 @@ namespace UnityEngine
     {
         Material[] materials = new Material[0];
 
-        public bool enabled { get; set; } = true;
         public string sortingLayerName { get; set; } = "Default";
         public int sortingOrder { get; set; }
 
@@ -119,40 +115,21 @@ namespace UnityEngine
             sharedMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default", renderQueue = 3000 };
         }
 
-        public Sprite sprite { get; set; }
         public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
     }
 
     public sealed class Mesh : Object
     {
         Vector3[] verts = new Vector3[0];
-        Vector3[] norms = new Vector3[0];
-        int[] tris = new int[0];
         // The MeshFilter whose own copy this is (made by MeshFilter.mesh).
         internal MeshFilter owner;
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
-        public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
-        public int vertexCount => verts.Length;
 
-        // Each vertex gets the normalized sum of the area-weighted normals of the triangles that use it.
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                Vector3 face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                n[a] += face;
-                n[b] += face;
-                n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
+        // Normals only matter to a renderer, which the stand-in does not have.
+        public void RecalculateNormals() { }
 
-        internal Mesh Copy() => new Mesh { verts = verts, norms = norms, tris = tris, name = name + " Instance" };
+        internal Mesh Copy() => new Mesh { verts = verts, name = name + " Instance" };
 
         protected internal override Object CloneObject() => Copy();
     }

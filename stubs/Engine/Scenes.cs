@@ -43,9 +43,7 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Queue(Check(sceneBuildIndex), mode);
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(IndexOf(sceneName), mode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => Queue(Check(sceneBuildIndex), mode);
 
         static int IndexOf(string name)
         {

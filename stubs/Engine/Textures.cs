@@ -131,8 +131,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => pixels[Wrap(x, w, wrapMode) + Wrap(y, h, wrapMode) * w];
 
-        public Color GetPixelBilinear(float u, float v) => Sample(u, v);
-
         public void SetPixel(int x, int y, Color color) => pixels[Wrap(x, w, wrapMode) + Wrap(y, h, wrapMode) * w] = Store(color);
 
         public Color[] GetPixels(int miplevel = 0)
@@ -196,12 +194,6 @@ namespace UnityEngine
         {
             Allocate(width, height);
             return true;
-        }
-
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            textureFormat = format;
-            return Resize(width, height);
         }
 
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

@@ -46,8 +46,6 @@ namespace UnityEngine
 
         public Transform GetChild(int index) => children[index];
 
-        public void SetParent(Transform parent) => SetParent(parent, true);
-
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (ReferenceEquals(parent, parentT)) return;

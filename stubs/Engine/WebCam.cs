@@ -22,7 +22,6 @@ namespace UnityEngine
         };
 
         private Texture2D frame;
-        private bool playing;
 
         public string deviceName { get; set; }
         public int requestedWidth { get; set; }
@@ -38,9 +37,7 @@ namespace UnityEngine
             SetSize(16, 16);
         }
 
-        public bool isPlaying { get { return playing; } }
         public int videoRotationAngle { get { return RotationAngle; } }
-        public bool videoVerticallyMirrored { get { return false; } }
 
         public void Play()
         {
@@ -63,13 +60,9 @@ namespace UnityEngine
                 frame = t;
                 SetSize(t.width, t.height);
             }
-            playing = true;
         }
 
-        public void Stop()
-        {
-            playing = false;
-        }
+        public void Stop() { }
 
         // The current frame, row 0 at the bottom.
         public Color32[] GetPixels32()
