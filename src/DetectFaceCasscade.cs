@@ -81,7 +81,7 @@ public class DetectFaceCasscade : MonoBehaviour
 
     public void OnBackButton()
     {
-        SceneManager.LoadScene("Menu");
+        SceneManager.LoadScene("title");
     }
 
     Texture2D CutFaceArea(Texture2D texture2D, Rect rectOpenCV)

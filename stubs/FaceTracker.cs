@@ -77,9 +77,29 @@ namespace OpenCVForUnity
             return points.Count > 0;
         }
 
+        // Numbered as the plug-in's tracker model, which the game reads: 31 is the centre of the image-left
+        // eye, 36 that of the image-right eye and 61 the middle of the mouth, taken from dlib's eye points
+        // (36-41, 42-47) and inner lips (60-67); the points that the game does not read keep dlib's order.
         public List<Point[]> getPoints()
         {
-            return points;
+            return points.ConvertAll(s =>
+            {
+                var p = (Point[])s.Clone();
+                if (s.Length == 68)
+                {
+                    p[31] = Mean(s, 36, 42);
+                    p[36] = Mean(s, 42, 48);
+                    p[61] = Mean(s, 60, 68);
+                }
+                return p;
+            });
+        }
+
+        static Point Mean(Point[] s, int from, int to)
+        {
+            double x = 0, y = 0;
+            for (int i = from; i < to; i++) { x += s[i].x; y += s[i].y; }
+            return new Point(x / (to - from), y / (to - from));
         }
 
         public void draw(Mat img, Scalar pts_color, Scalar con_color)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using OpenCVForUnity;
 using UnityEngine;
 using Xunit;
 using Obj = UnityEngine.Object;
@@ -26,7 +25,7 @@ public class FaceTests : GameTest
 
     static bool Ready(ImageLoader l) => l.marker_mouth.activeSelf && !l.processing.activeSelf;
 
-    // J7+J8+J9: astronaut face cropped, markers placed by tracker indices 31/36/61, accepted and fitted on the head.
+    // J7+J8+J9: astronaut face cropped, markers placed on the eyes and the mouth, accepted and fitted on the head.
     [Fact]
     public void FaceIsCroppedMarkedAcceptedAndFittedOnTheHead()
     {
@@ -53,23 +52,17 @@ public class FaceTests : GameTest
         Assert.Equal(0, l.texture.GetPixel(300, 858).a);
         Assert.Equal(1, l.texture.GetPixel(300, 400).a);
 
-        var r = Debug.Lines.Last(s => s.StartsWith("faces [")).Trim('f', 'a', 'c', 'e', 's', ' ', '[', ']').Split(',').Select(int.Parse).ToArray();
-        var mat = new Mat(l.height, l.width, CvType.CV_8UC3);
-        Utils.texture2DToMat(l.texture, mat);
-        var gray = new Mat();
-        Imgproc.cvtColor(mat, gray, Imgproc.COLOR_RGB2GRAY);
-        Imgproc.equalizeHist(gray, gray);
-        var rects = new MatOfRect();
-        rects.fromArray(new OpenCVForUnity.Rect(r[0], r[1], r[2], r[3]));
-        var ft = new FaceTracker("");
-        ft.addPoints(rects);
-        Assert.True(ft.track(gray, new FaceTrackerParams()));
-        var pts = ft.getPoints()[0];
-        Vector3 At(int i) => l.ConvertUVToWorld(new Vector2((int)pts[i].x / 600f, (859 - (int)pts[i].y) / 859f));
-        Vector3 le = At(31), re = At(36), mo = At(61);
-        Near(le, l.marker_left_eye.transform.position);
-        Near(re, l.marker_right_eye.transform.position);
-        Near(mo, l.marker_mouth.transform.position);
+        // Each marker stands on its feature of the crop (pixels, y from the top).
+        Vector2 Px(GameObject m)
+        {
+            var d = m.transform.position - l.transform.position;
+            return new Vector2((d.x / l.transform.localScale.x * l.aspect.x + 0.5f) * 600, (0.5f - d.y / l.transform.localScale.y * l.aspect.y) * 859);
+        }
+        void On(GameObject m, float x, float y) => Assert.True((Px(m) - new Vector2(x, y)).magnitude < 15, m.name + " at " + Px(m));
+        On(l.marker_left_eye, 229, 388);
+        On(l.marker_right_eye, 379, 395);
+        On(l.marker_mouth, 295, 536);
+        Vector3 le = l.marker_left_eye.transform.position, re = l.marker_right_eye.transform.position, mo;
         Near(le + new Vector3(-1, -0.7f), l.marker_left_ear.transform.position);
         Near(re + new Vector3(1, -0.7f), l.marker_right_ear.transform.position);
 
@@ -141,15 +134,11 @@ public class FaceTests : GameTest
 
     static void Touch(params Vector3[] at) => Input.SetTouches(Array.ConvertAll(at, p => new Touch { position = Camera.main.WorldToScreenPoint(p) }));
 
-    // J7/J8 without a face: popup, "Menu" not in the build, markers kept, photo turned 90 degrees, back to "Final".
+    // J7/J8 without a face: popup, markers kept, photo turned 90 degrees, back to "Final".
     [Fact]
     public void NoFaceKeepsMarkersRotatesAndGoesBack()
     {
         var l = Faceless();
-        Obj.FindObjectOfType<DetectFaceCasscade>().OnBackButton();
-        Run(0.1f);
-        Assert.Equal("getimage", Host.ActiveScene);
-        Assert.Contains(Debug.Lines, s => s.Contains("'Menu'"));
         Assert.Equal(new Vector2(1.5f, 1), l.aspect);
         var before = l.texture.GetPixels();
         l.RotateTexture(false);
@@ -163,7 +152,7 @@ public class FaceTests : GameTest
         Assert.True(PhotoLoader.isNeedPhotoLoader);
     }
 
-    // J8: a marker dragged by touch stops at the view bound; the photo pans; pinch zoom stays in 2..6.
+    // J8: a marker dragged by touch stops at the view bound; the photo pans; pinch zoom stays in 2..6; J7: the crop's back button goes to the menu.
     [Fact]
     public void MarkersDragWithinLimitsPhotoPansAndZooms()
     {
@@ -198,5 +187,8 @@ public class FaceTests : GameTest
         Run(0.2f);
         Assert.Equal(6, l.globalscale);
         Assert.Equal(6, Camera.main.orthographicSize);
+        Obj.FindObjectOfType<DetectFaceCasscade>().OnBackButton();
+        Run(0.1f);
+        Assert.Equal("title", Host.ActiveScene);
     }
 }
