@@ -61,6 +61,7 @@ public static class FinalScene
 
         // Fight, its fists and legs, and its popups
         var tapGo = Root("TapCool"); // made before Fight: its Update reads the tap before Fight.Update takes it
+        var ctlGo = Go("FaceController", null, typeof(AudioSource)); // so is MainPlayController's, which drags the ears
         var fightGo = Root("Fight", null, typeof(AudioSource));
         var f = fightGo.AddComponent<Fight>();
         f.IsFightMode = true;
@@ -256,15 +257,16 @@ public static class FinalScene
             a.tex_linkcrazy = new Texture2D[0];
         }
         for (int i = 0; i < 3; i++) areas[i].spread = new[] { areas[(i + 1) % 3], areas[(i + 2) % 3] };
-        var stamp = f.stampGo = Go("Stamp", ht);
+        var stamp = f.stampGo = Off(Go("Stamp", ht));
         f.stampTextMesh = stamp.AddComponent<TextMesh>();
+        stamp.AddComponent<StampPutController>().fightScr = f;
         var mc = head.AddComponent<MainController>();
         mc.triggers = Go("Triggers", ht);
         mc.btn_play = Btn("btn_play", ui).gameObject;
         mc.audio_src = head.GetComponent<AudioSource>();
         mc.face_animator = animator;
 
-        var ctlGo = Go("FaceController", ht, typeof(AudioSource));
+        ctlGo.transform.SetParent(ht, false);
         var mpc = ctlGo.AddComponent<MainPlayController>();
         var vr = ctlGo.AddComponent<VoiceRepeater>();
         var vms = ctlGo.AddComponent<VoiceMouthSync>();
@@ -281,6 +283,10 @@ public static class FinalScene
         mpc.mouthRenderer = Rend("Mouth", ht); mpc.noseRenderer = Rend("Nose", ht);
         foreach (var r in new[] { mpc.fullMask2, mpc.eyeLRenderer, mpc.eyeRRenderer, mpc.mouthRenderer, mpc.noseRenderer }) r.gameObject.SetActive(false);
         mpc.Masks = new Texture2D[16];
+        mpc.mouthStuff = new GameObject[6];
+        for (int i = 0; i < 6; i++) mpc.mouthStuff[i] = Off(Go("mouth_stuff" + (i + 1), ht));
+        mpc.earStuff = new GameObject[4];
+        for (int i = 0; i < 4; i++) mpc.earStuff[i] = Off(Go("ear_stuff" + (i + 1), ht));
         mpc.isEarsPlaced = false;
         mpc.leftEarGameObject = Go("LeftEar", ht, typeof(BoxCollider));
         mpc.rightEarGameObject = Go("RightEar", ht, typeof(BoxCollider));

@@ -66,6 +66,8 @@ public class MainPlayController : MonoBehaviour
     public VoiceRepeater vRepeater;
     private bool HideTeeth;
     public Renderer fullMask2;
+    public GameObject[] mouthStuff;
+    public GameObject[] earStuff;
     private float _deformWeight = 0.8f;
     public bool isEarsPlaced = true;
     public bool isEarsStarted;
@@ -197,10 +199,19 @@ public class MainPlayController : MonoBehaviour
 
     public void SelectMouthStuff(int stuffIdx)
     {
+        ShowStuff(mouthStuff, stuffIdx);
     }
 
     public void SelectEarStuff(int stuffIdx)
     {
+        ShowStuff(earStuff, stuffIdx);
+    }
+
+    // Slot 0 is "none"; slot k shows item k and hides the others.
+    private static void ShowStuff(GameObject[] items, int stuffIdx)
+    {
+        for (int i = 0; i < items.Length; i++)
+            items[i].SetActive(i == stuffIdx - 1);
     }
 
     public int GetAnimTime()
@@ -223,6 +234,7 @@ public class MainPlayController : MonoBehaviour
 
     private void EnableStamp()
     {
+        this.mainCtrl.stampGo.SetActive(true);
     }
 
     private void EndAnim()
@@ -352,7 +364,6 @@ public class MainPlayController : MonoBehaviour
         if (!this.startedPlay || !(this.clipLength > 0f)) return;
         
         this.clipLength -= Time.deltaTime;
-        // EnableStamp currently does nothing.
         if (this.clipLength <= 0.7f)
         {
             EnableStamp();
@@ -409,6 +420,7 @@ public class MainPlayController : MonoBehaviour
 
     public void NoMask()
     {
+        FullMask.SetActive(false);
     }
 
     public void Yawn()

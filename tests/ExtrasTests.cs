@@ -38,7 +38,9 @@ public class ExtrasTests : GameTest
         Assert.Equal(25, shop.lols);
         Assert.False(extra.transform.Find("Image").GetChild(0).gameObject.activeSelf);
         Assert.Equal("Random Mask 10 (4)", ep.MaskText.text);
-        Assert.All(new Renderer[] { mpc.eyeLRenderer, mpc.eyeRRenderer, mpc.mouthRenderer, mpc.noseRenderer, mpc.fullMask2 }, r => Assert.False(r.gameObject.activeSelf));
+        Assert.All(new Renderer[] { mpc.eyeLRenderer, mpc.eyeRRenderer, mpc.mouthRenderer, mpc.noseRenderer }, r => Assert.False(r.gameObject.activeSelf));
+        Assert.True(mpc.fullMask2.gameObject.activeSelf);
+        Assert.Equal("w4", mpc.fullMask2.material.mainTexture.name);
         ep.NormalVoiceToggle.isOn = true;
         ep.NormalVoiceClick();
         Assert.False(ep.NormalVoiceToggle.isOn);
@@ -74,8 +76,9 @@ public class ExtrasTests : GameTest
         Assert.Equal("Random Mask 8 (3)", ep.MaskText.text);
         Assert.False(rs.ChoicePanel.activeSelf);
         ep.Level3Toggles[2].isOn = false;
+        Assert.True(mpc.FullMask.activeSelf);
         rs.SetMask(2);
-        Assert.False(ep.Level2Toggles[0].isOn);
+        Assert.False(ep.Level2Toggles[0].isOn || mpc.FullMask.activeSelf);
         Assert.True(mpc.isEarsStarted);
         ep.Level3Toggles[5].isOn = true;
         mpc.animator.Played.Clear();
@@ -93,6 +96,23 @@ public class ExtrasTests : GameTest
         Assert.Matches("^Add extra ([1-9]|10)\\?$", rs.Label.text);
         Assert.Equal("Add extra 10", Localization.Get(" EXTRAS9 "));
         Assert.Equal("no_such_key", Localization.Get("no_such_key"));
+    }
+
+    [Fact]
+    public void FinalOpensInEachListedLanguage()
+    {
+        foreach (var lang in new[] { SystemLanguage.French, SystemLanguage.Spanish, SystemLanguage.Italian, SystemLanguage.German, SystemLanguage.Russian, SystemLanguage.Portuguese })
+        {
+            Device.Language = lang;
+            Localization.Lang = "";
+            Localization.Reload();
+            LoadScene("Final");
+            var label = Object.FindObjectOfType<RandomString>().ChoicePanelContent.transform.GetChild(3).GetChild(2).GetComponent<Text>().text;
+            Assert.Contains("4", label);
+            Assert.NotEqual("Add extra 4", label);
+        }
+        Localization.Lang = "";
+        Localization.Reload();
     }
 
     [Fact]

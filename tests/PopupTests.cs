@@ -128,10 +128,16 @@ public class PopupTests : GameTest
         Assert.Equal("70", Btn(0, 6).GetComponentInChildren<Text>().text);
         f.SelectOrBuyCrazyStuff(3);
         Assert.Equal(3, ShopManager.Instance.lols);
+        var mpc = Object.FindObjectOfType<MainPlayController>();
+        Assert.Equal(new[] { false, false, true, false, false, false }, mpc.mouthStuff.Select(g => g.activeSelf));
         f.SelectCrazyStuffPopup(1);
         f.SelectOrBuyCrazyStuff(0);
         f.SelectCrazyStuffPopup(2);
+        ShopManager.Instance.ModLols(32);
+        f.SelectOrBuyCrazyStuff(1);
+        Assert.Equal(new[] { true, false, false, false }, mpc.earStuff.Select(g => g.activeSelf));
         f.SelectOrBuyCrazyStuff(0);
+        Assert.DoesNotContain(mpc.earStuff, g => g.activeSelf);
         LoadScene("Final");
         Run(0.5f);
         f = Fight.Instance;
@@ -175,7 +181,13 @@ public class PopupTests : GameTest
         Type("NO MONEY");
         Assert.Equal("ABCDEFGHIJKLMNOP\nQRSTUVWXYZ012345", f.stampTextMesh.text);
         LoadScene("Final");
-        Assert.Equal("ABCDEFGHIJKLMNOP\nQRSTUVWXYZ012345", Fight.Instance.stampTextMesh.text);
+        f = Fight.Instance;
+        Assert.Equal("ABCDEFGHIJKLMNOP\nQRSTUVWXYZ012345", f.stampTextMesh.text);
+        f.ProcessAfterEarsFixing();
+        Object.FindObjectOfType<MainPlayController>().PlaySelectedMusicAndAnimationWithIdx(3);
+        Assert.False(f.stampGo.activeSelf || f.btn_share.open);
+        Assert.True(Host.RunUntil(() => f.stampGo.activeSelf, 1));
+        Assert.True(f.btn_share.open && f.extras_panel.activeSelf && (f.popup_pop1.activeSelf || f.popup_pop2.activeSelf || f.popup_pop3.activeSelf));
     }
 
     [Fact]

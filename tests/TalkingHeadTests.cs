@@ -76,7 +76,6 @@ public class TalkingHeadTests : GameTest
     {
         LoadScene("Final");
         var mpc = Mpc; var vms = mpc.vms; var oneShot = Camera.main.GetComponent<AudioSource>();
-        Fight.Instance.IsFightMode = false;
         Run(1f);
         Input.mousePosition = new Vector3(140, 1040, 0);
         Input.SetMouseButton(0, true);
