@@ -44,9 +44,10 @@ public class BRANELORObbLoader : MonoBehaviour {
                 "Main = ..." + (mainPath == null ? " NOT AVAILABLE" : mainPath.Substring(expPath.Length)));
             GUI.Label(new Rect(10, 25, Screen.width - 10, 20),
                 "Patch = ..." + (patchPath == null ? " NOT AVAILABLE" : patchPath.Substring(expPath.Length)));
-            // OnGUI runs several times per frame, so this fetch and scene load can be asked for
-            // repeatedly until the scene switches.
-            if (mainPath == null || patchPath == null) {
+            // OnGUI runs several times per frame, so isStarted lets this fetch and scene load be
+            // asked for once.
+            if (!isStarted && (mainPath == null || patchPath == null)) {
+                isStarted = true;
                 GooglePlayDownloader.FetchOBB();
                 SceneManager.LoadScene(lvlToLoad);
             }

@@ -28,7 +28,9 @@ public class CopySettings : MonoBehaviour {
 					doesExist = true;
 					ForceSortLayer fo = tOutput.GetComponent<ForceSortLayer>();
 					if (fo != null) {
-						ForceSortLayer fi = tInput.gameObject.AddComponent<ForceSortLayer>();
+						ForceSortLayer fi = tInput.GetComponent<ForceSortLayer>();
+						if (fi == null)
+							fi = tInput.gameObject.AddComponent<ForceSortLayer>();
 						fi.sortLayer = fo.sortLayer;
 						fi.layerorder = fo.layerorder;
 					}
@@ -36,7 +38,8 @@ public class CopySettings : MonoBehaviour {
 					Renderer ro = tOutput.GetComponent<Renderer>();
 					if (ro!=null) {
 						Renderer ri = tInput.GetComponent<Renderer>();
-						ri.sharedMaterials = ro.sharedMaterials;
+						if (ri != null)
+							ri.sharedMaterials = ro.sharedMaterials;
 					}
 
 					tInput.gameObject.layer = tOutput.gameObject.layer;

@@ -63,12 +63,12 @@ public class CustomAdvert : MonoBehaviour
                     errortimer = 3f;
                     connection_failed = true;
                 } else {
-                    // Both fields reset first so a reply without status "OK" leaves them empty and
-                    // is treated as a failure below.
+                    // Both fields reset first so a reply that is not a JSON object or has no status
+                    // "OK" leaves them empty and is treated as a failure below.
                     adurl = string.Empty;
                     adlink = string.Empty;
                     var jsonDict = Json.Deserialize (p_ad.outputText) as Dictionary<string, object>;
-                    if (jsonDict ["status"].Equals ("OK")) {
+                    if (jsonDict != null && jsonDict ["status"].Equals ("OK")) {
                         var jsonList = jsonDict ["data"] as List<object>;
                         var data1 = jsonList [0] as Dictionary<string, object>;
                         // Devices reporting under 600 MB of system memory get the smaller image.

@@ -257,7 +257,7 @@ internal class ExtrasPanel : MonoBehaviour
 			// an age click swaps it only if its toggle is on.
 			if (value >= 0 && Level2Toggles[value].isOn || !l2Click)
 			{
-				if (_currentMasks.Length == 0)
+				if (useRnd)
 				{
 					for (int i = 0; i < 4; i++)
 					{

@@ -410,7 +410,7 @@ public class Fight : MonoBehaviour
         {
             case STATE.START:
                 popup_pop1.SetActive(true);
-                state = STATE.POPUP2;
+                state = STATE.POPUP1;
                 break;
             case STATE.POPUP1:
                 popup_pop2.SetActive(true);
@@ -1370,12 +1370,12 @@ public class Fight : MonoBehaviour
     {
         if (Everyplay.IsRecording())
         {
-            everyplayRecBtn.sprite = recordingSprite;
+            everyplayRecBtn.sprite = readyToRecordSprite;
             Everyplay.StopRecording();
         }
         else
         {
-            everyplayRecBtn.sprite = readyToRecordSprite;
+            everyplayRecBtn.sprite = recordingSprite;
             Everyplay.StartRecording();
             isRec = true;
             recTimer = 0f;

@@ -39,7 +39,8 @@ public class ForceSortLayer : MonoBehaviour
                 {
                     // Queue is offset from the order, e.g. layerorder 5 gives 1005. These are
                     // shared materials, so every renderer using them changes too.
-                    r.sharedMaterials[i].renderQueue = layerorder + 1000;
+                    if (r.sharedMaterials[i] != null)
+                        r.sharedMaterials[i].renderQueue = layerorder + 1000;
                 }
             }
         }

@@ -38,14 +38,20 @@ public class HitArea : MonoBehaviour {
 		switch(damage_cnt){
 		case 1:
 			{
-			dmg_obj.SetActive(true);
-			dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_light[Random.Range(0, tex_light.Length)];
+			if(dmg_obj != null)
+			{
+				dmg_obj.SetActive(true);
+				dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_light[Random.Range(0, tex_light.Length)];
+			}
 			break;
 		}
 		case 2:
 			{
-			dmg_obj.SetActive(true);
-			dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_medium[Random.Range(0, tex_medium.Length)];
+			if(dmg_obj != null)
+			{
+				dmg_obj.SetActive(true);
+				dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_medium[Random.Range(0, tex_medium.Length)];
+			}
 			if (mask_object != null)
 			{
                 Color col = mask_object.sharedMaterial.color;
@@ -62,16 +68,20 @@ public class HitArea : MonoBehaviour {
 		}
 		case 3:
 			{
-			dmg_obj.SetActive(true);
-			dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_hard[Random.Range(0, tex_hard.Length)];
+			if(dmg_obj != null)
+			{
+				dmg_obj.SetActive(true);
+				dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_hard[Random.Range(0, tex_hard.Length)];
+			}
 				break;
 		}
 		case 4:
 			{
-			dmg_obj.SetActive(true);
-
 			if(dmg_obj != null)
+			{
+				dmg_obj.SetActive(true);
 				dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_extreme[Random.Range(0, tex_extreme.Length)];
+			}
 
 	
 			break;
@@ -84,7 +94,8 @@ public class HitArea : MonoBehaviour {
 			//swap into bloody dmg_obj
 			if (ultimate_obj != null && dmg_obj != ultimate_obj)
 			{
-				dmg_obj.SetActive(false);
+				if(dmg_obj != null)
+					dmg_obj.SetActive(false);
 				dmg_obj = ultimate_obj;
 				dmg_obj.SetActive(true);
 			}
@@ -97,7 +108,8 @@ public class HitArea : MonoBehaviour {
 			{
 			if (tex_crazy == null || tex_crazy.Length <= 0) 
 					break;
-			dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_crazy[Random.Range(0, tex_crazy.Length)];
+			if(dmg_obj != null)
+				dmg_obj.GetComponent<Renderer>().sharedMaterial.mainTexture = tex_crazy[Random.Range(0, tex_crazy.Length)];
 			if (crazy_obj != null) 
 			{
 				crazy_obj.SetActive(true);
@@ -135,8 +147,9 @@ public class HitArea : MonoBehaviour {
 	/// </summary>
 	public bool Hit(int dmg_limit)
 	{
-		// Without ultimate textures the limit drops by one, e.g. 5 becomes 4. The lowered limit is
-		// also what neighbours receive.
+		// Without ultimate textures the limit drops by one, e.g. 5 becomes 4. Neighbours are
+		// chosen under the lowered limit but receive the full one and apply their own rule.
+		int full_limit = dmg_limit;
 		if(tex_ultimate == null || tex_ultimate.Length < 1){
 			dmg_limit--;
         }
@@ -160,7 +173,7 @@ public class HitArea : MonoBehaviour {
 			{
 				int ss = (index + i) % spread.Length;
 				if (spread[ss].hasActiveDamagemodel() && spread[ss].damage_cnt < dmg_limit)
-					return spread[ss].Hit(dmg_limit);
+					return spread[ss].Hit(full_limit);
 
 			}
 		}

@@ -80,4 +80,9 @@ public class MorphAnim : MonoBehaviour {
 		currMesh.RecalculateNormals();
 		filter.sharedMesh = currMesh;
 	}    
+
+	// The per-object copy made in Start is released with this component.
+	void OnDestroy () {
+		Destroy(currMesh);
+	}
 }

@@ -224,6 +224,8 @@ public class ShowAdmob : MonoBehaviour
         }
         isBannerVisible = false;
         banner1 = new BannerView(MY_AD_UNIT_ID, AdSize.Banner, AdPosition.Top);
+        banner1.OnAdLoaded += this.HandleOnAdLoaded;
+        banner1.OnAdFailedToLoad += this.HandleOnAdFailedToLoad;
         AdRequest request = new AdRequest.Builder().Build();
         banner1.LoadAd(request);
     }

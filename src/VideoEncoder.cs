@@ -21,7 +21,7 @@ public class VideoEncoder : MonoBehaviour
 
     public static bool IsInited()
     {
-        return jc == null;
+        return jc != null;
     }
 
     public static string GetLocation()

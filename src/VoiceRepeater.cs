@@ -108,7 +108,7 @@ public class VoiceRepeater : MonoBehaviour
             return;
         }
 
-		posLastSample = Microphone.GetPosition(null);
+		posLastSample = Microphone.GetPosition(microphone);
 
 		clip.GetData (samplesToTest, 0);
 
@@ -324,7 +324,7 @@ public class VoiceRepeater : MonoBehaviour
                         // This flushes the samples up to the write head before the clip is built.
                         // Without it, the audio of the last frames would be lost.
                         RecordSound();
-						audioSource.clip = AudioClip.Create(string.Empty,data.Count,1,44100,false);
+						audioSource.clip = AudioClip.Create(string.Empty,data.Count,1,frequency,false);
 						audioSource.clip.SetData(data.ToArray(),0);
 
                         if (this.startTalkingEvent != null)

@@ -46,12 +46,17 @@ public class AdvertTests : GameTest
         var first = Field<BannerView>(ad, "banner1");
         var inter = Field<InterstitialAd>(ad, "interstitial");
         Assert.True(first.IsShown && ad.isAdOnScreen());
+        ad.HideASAP();
         PlayerLoop.Tick(0.1f);
         var banner = Field<BannerView>(ad, "banner1");
-        Assert.True(first.IsDestroyed && !banner.IsDestroyed && !ad.isAdOnScreen());
-        ad.HideASAP();
-        Assert.False(banner.IsShown);
+        Assert.True(first.IsDestroyed && !banner.IsDestroyed && !banner.IsShown && !ad.isAdOnScreen());
+        PlayerLoop.Tick(0.1f);
+        Assert.True(banner.IsDestroyed);
+        banner = Field<BannerView>(ad, "banner1");
+        Device.InternetReachable = true;
         Run(0.1f);
+        Device.InternetReachable = false;
+        Assert.False(banner.IsShown);
         ShowAdmob.hide = false;
         Run(0.1f);
         Assert.True(banner.IsShown && ad.isAdOnScreen());
@@ -72,6 +77,33 @@ public class AdvertTests : GameTest
         new GameObject("dup").AddComponent<ShowAdmob>();
         Run(0.1f);
         Assert.Single(Object.FindObjectsOfType<ShowAdmob>());
+    }
+
+    [Fact]
+    public void CustomAdvertTakesAnErrorPageAsAFailureAndRetries()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        Device.WebHost = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var page = new System.Net.HttpListener();
+        page.Prefixes.Add(Device.WebHost + "/");
+        page.Start();
+        int requests = 0;
+        System.Threading.Tasks.Task.Run(async () =>
+        {
+            while (true)
+            {
+                var c = await page.GetContextAsync();
+                if (c.Request.RawUrl.EndsWith("/getAdvert.php")) System.Threading.Interlocked.Increment(ref requests);
+                c.Response.OutputStream.Write("<html><body>Internal Server Error</body></html>"u8);
+                c.Response.Close();
+            }
+        });
+        LoadScene("Final");
+        Assert.True(Host.RunUntil(() => Net(() => CustomAdvert.instance.connection_failed), 2));
+        Assert.Equal(1, requests);
+        Assert.True(Host.RunUntil(() => Net(() => requests == 2), 3.5f));
     }
 
     [Fact]

@@ -30,14 +30,15 @@ public class ExtrasTests : GameTest
         ep.Level2ButtonsClick(1);
         Assert.Equal(40, shop.lols);
         Assert.False(age.transform.Find("Image").gameObject.activeSelf);
-        Assert.Equal("Random Mask 10 (0)", ep.MaskText.text);
-        Assert.Same(mpc.Masks[10], MaskTex);
+        int variant = System.Array.IndexOf(mpc.Masks, MaskTex);
+        Assert.InRange(variant, 10, 11);
+        Assert.Equal($"Random Mask {variant} (0)", ep.MaskText.text);
         var extra = ep.Level3Toggles[3];
         extra.isOn = true;
         ep.Level3ButtonsClick();
         Assert.Equal(25, shop.lols);
         Assert.False(extra.transform.Find("Image").GetChild(0).gameObject.activeSelf);
-        Assert.Equal("Random Mask 10 (4)", ep.MaskText.text);
+        Assert.Equal($"Random Mask {variant} (4)", ep.MaskText.text);
         Assert.All(new Renderer[] { mpc.eyeLRenderer, mpc.eyeRRenderer, mpc.mouthRenderer, mpc.noseRenderer }, r => Assert.False(r.gameObject.activeSelf));
         Assert.True(mpc.fullMask2.gameObject.activeSelf);
         Assert.Equal("w4", mpc.fullMask2.material.mainTexture.name);
@@ -73,7 +74,7 @@ public class ExtrasTests : GameTest
         ep.Level2Toggles[0].isOn = true;
         ep.Level3Toggles[2].isOn = true;
         rs.SetMask(2);
-        Assert.Equal("Random Mask 8 (3)", ep.MaskText.text);
+        Assert.Matches("^Random Mask [89] \\(3\\)$", ep.MaskText.text);
         Assert.False(rs.ChoicePanel.activeSelf);
         ep.Level3Toggles[2].isOn = false;
         Assert.True(mpc.FullMask.activeSelf);

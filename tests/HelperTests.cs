@@ -80,6 +80,8 @@ public class HelperTests : GameTest
         a.GetComponent<Renderer>().sharedMaterials = new[] { Mat(), Mat() };
         a.tag = "Player";
         a.SetActive(false);
+        new GameObject("C", typeof(MeshRenderer)).transform.SetParent(src.transform, false);
+        new GameObject("C").transform.SetParent(dst.transform, false);
         var a2 = new GameObject("A", typeof(MeshRenderer));
         var b2 = new GameObject("B");
         a2.transform.SetParent(dst.transform, false);

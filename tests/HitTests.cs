@@ -83,6 +83,10 @@ public class HitTests : GameTest
         Assert.False(left.Hit(5));
         Assert.Equal(4, right.damage_cnt);
         Assert.Equal(4, center.damage_cnt);
+        right.tex_ultimate = center.tex_ultimate = new Texture2D[0];
+        right.damage_cnt = 3;
+        Assert.True(left.Hit(5));
+        Assert.Equal(4, right.damage_cnt);
     }
 
     [Fact]

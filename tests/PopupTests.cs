@@ -33,8 +33,7 @@ public class PopupTests : GameTest
         f.state = Fight.STATE.START;
         f.OpenPopup();
         Assert.True(f.popup_pop1.activeSelf);
-        Assert.Equal(Fight.STATE.POPUP2, f.state);
-        f.state = Fight.STATE.POPUP1;
+        Assert.Equal(Fight.STATE.POPUP1, f.state);
         f.OpenPopup();
         Assert.True(f.popup_pop2.activeSelf);
         Assert.Equal(Fight.STATE.POPUP2, f.state);

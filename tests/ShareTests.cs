@@ -57,6 +57,7 @@ public class ShareTests : GameTest
         Assert.False(Directory.Exists(dir));
         PlayerPrefs.SetInt(GooglePaymentManager.ANDROID_VIP_VERSION, 1);
         f.SaveIntoMobileGallery();
+        Assert.True(VideoEncoder.IsInited());
         var saved = Assert.Single(Directory.GetFiles(dir, "liveMusicFace_*.mp4"));
         Assert.Equal(saved, AndroidJavaObject.GalleryUpdates[^1]);
         Assert.Equal("Save to gallery : SUCCESSFULL !", f.btn_share.popup_error.tx.text);

@@ -43,6 +43,11 @@ public class TalkingHeadTests : GameTest
         Run(0.1f);
         Assert.Equal(Color.white, vms.statusSpot.color);
         Assert.Equal("song_anim0", Mpc.animator.Played.Last());
+        AudioSettings.outputSampleRate = 48000;
+        vr.StartTalking(48000, Microphone.devices[0]);
+        Assert.True(Host.RunUntil(() => src.isPlaying, 6));
+        Assert.Equal(48000, src.clip.frequency);
+        Assert.Equal(src.clip.samples / 48000f, src.clip.length, 3);
     }
 
     [Fact]
