@@ -126,15 +126,18 @@ public class DetectFaceCasscade : MonoBehaviour
         newTexture.Apply();
 
         var res = newTexture.GetPixels(x + borderThickDiv2, y + borderThickDiv2, width, height);
+        Destroy(newTexture);
         var result = new Texture2D(width, height);
         result.SetPixels(0, 0, width, height, res);
         result.Apply();
 
         // The crop is rescaled to 600 pixels wide, keeping its aspect ratio.
         var ratio = (float)result.width/600;
+        var crop = result;
         result = ResizeTexture.ResizeSourceTexture(result, ImageFilterMode.Average,
             result.width/ratio,
             result.height / ratio);
+        Destroy(crop);
         result.Apply();
 
         return result;

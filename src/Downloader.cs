@@ -48,15 +48,13 @@ public class Downloader : MonoBehaviour {
 					Texture2D tex = new Texture2D(1, 1, TextureFormat.ARGB32, false, true);
 					tex.LoadImage(File.ReadAllBytes (f_path));
 					p.outputTexture = tex;
-					// The pivot here is (0.25, 0.25), unlike the (0.5, 0.5) used for fresh
-					// downloads.
-					p.outputSprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)/2f);
+					p.outputSprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
 					break;
 				case ".jpg" :
 					Texture2D tex2 = new Texture2D(1, 1, TextureFormat.RGB24, false, true);
 					tex2.LoadImage(File.ReadAllBytes (f_path));
 					p.outputTexture = tex2;
-					p.outputSprite = Sprite.Create (tex2, new Rect (0, 0, tex2.width, tex2.height), new Vector2(0.5f, 0.5f)/2f);
+					p.outputSprite = Sprite.Create (tex2, new Rect (0, 0, tex2.width, tex2.height), new Vector2(0.5f, 0.5f));
 					break;
 			}
 			// Short delay so cached loads still complete asynchronously, like network ones.
@@ -66,15 +64,17 @@ public class Downloader : MonoBehaviour {
 			yield return www;
 
 			if (www.error == null) {
+				// Each read of www.texture makes a new texture, so it is read once.
+				Texture2D texture = www.texture;
 				// A width of 8 is taken to mean "not an image", and the response is then treated
 				// as text.
-				if ((www.texture != null) && (www.texture.width != 8)) {
+				if ((texture != null) && (texture.width != 8)) {
 					// The raw bytes are cached under file_name whatever the real format, so the
 					// extension decides how they are decoded later.
 					SaveTextureToFile(www.bytes, file_name);
-					Sprite spr = Sprite.Create (www.texture, new Rect (0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+					Sprite spr = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 					p.outputSprite = spr;
-					p.outputTexture = www.texture;
+					p.outputTexture = texture;
 				} else if (www.text != null) {
 					File.WriteAllText(f_path,www.text);
 					p.outputText = www.text;
@@ -95,10 +95,11 @@ public class Downloader : MonoBehaviour {
 		yield return www;
 		
 		if (www.error == null) {
-			if ((www.texture != null) && (www.texture.width != 8)) {
-				Sprite spr = Sprite.Create (www.texture, new Rect (0, 0, www.texture.width, www.texture.height), new Vector2(0.5f, 0.5f));
+			Texture2D texture = www.texture;
+			if ((texture != null) && (texture.width != 8)) {
+				Sprite spr = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 				p.outputSprite = spr;
-				p.outputTexture = www.texture;
+				p.outputTexture = texture;
 			} else if (www.text != null) {
 				p.outputText = www.text;
 			}

@@ -199,7 +199,7 @@ public class ImageLoader : MonoBehaviour {
         var lastDtTicks = System.DateTime.MinValue;
         var lastDtString = PlayerPrefs.GetString("lastNotifDtTicks");
         if (!string.IsNullOrEmpty(lastDtString))
-            lastDtTicks = System.DateTime.Parse(lastDtString);
+            System.DateTime.TryParse(lastDtString, out lastDtTicks);
         var Now = System.DateTime.Now;
         // A stored time that is in the future gives zero or negative hours, so nothing is
         // rescheduled until that time has passed.
@@ -208,9 +208,12 @@ public class ImageLoader : MonoBehaviour {
 
         var dt = new System.DateTime(Now.Year, Now.Month, Now.Day,
             18, 30, 0, System.DateTimeKind.Local);
+        // Once today's 18:30 has passed, the search starts from tomorrow.
+        if (dt <= Now)
+            dt = dt.AddDays(1);
 
-        // Tuesday to Thursday are advanced to Thursday; every other day, including Monday after
-        // 18:30 has passed, is advanced to the next Monday.
+        // Tuesday to Thursday are advanced to Thursday; every other day is advanced to the next
+        // Monday.
         if ((int)dt.DayOfWeek > 1 && (int)dt.DayOfWeek <= 4)
         {
             while ((int)dt.DayOfWeek > 1 && (int)dt.DayOfWeek < 4)
@@ -218,8 +221,6 @@ public class ImageLoader : MonoBehaviour {
         }
         else
         {
-            // A Monday "today" is kept even if 18:30 is already past, which can give a zero or
-            // negative delay.
             while (dt.DayOfWeek != System.DayOfWeek.Monday)
                 dt = dt.AddDays(1);
         }
@@ -228,8 +229,8 @@ public class ImageLoader : MonoBehaviour {
         AndroidNotificationManager.Instance.CancelAllLocalNotifications();
         AndroidNotificationManager.Instance.ScheduleLocalNotification(notifText,
             notifText, (int)System.TimeSpan.FromTicks(dt.Ticks - Now.Ticks).TotalSeconds);
-        // Stored in the current culture's text format and parsed back with DateTime.Parse, so both
-        // must run under the same culture.
+        // Stored in the current culture's text format; text that no longer parses, e.g. after a
+        // language change, counts as no earlier time.
         PlayerPrefs.SetString("lastNotifDtTicks", dt.ToString());
         PlayerPrefs.Save();
     }
@@ -311,13 +312,23 @@ public class ImageLoader : MonoBehaviour {
         if (loaded) texture = tex;
         else texture = Instantiate<Texture2D>(tex);
 
-        // 90 rotates one way and 270 the other; 180 is two 90-degree turns in the same direction.
+        // 90 rotates one way and 270 the other; 180 is two 90-degree turns in the same direction,
+        // the second from the turned size. A clone or an intermediate turn is released once turned.
         if (prerotation != 0)
         {
             bool dir = false;
             if (prerotation == 270) dir = true;
+            Texture2D unturned = texture;
             texture = RotatePixels(dir);
-            if (prerotation == 180) texture = RotatePixels(dir);
+            if (!loaded) Destroy(unturned);
+            if (prerotation == 180)
+            {
+                width = texture.width;
+                height = texture.height;
+                unturned = texture;
+                texture = RotatePixels(dir);
+                Destroy(unturned);
+            }
             width = texture.width;
             height = texture.height;
         }
@@ -678,6 +689,8 @@ public class ImageLoader : MonoBehaviour {
         yield return new WaitForSeconds(0.1f);
 
         StartCoroutine(SetupTexture(tex, true));
+        // tex was made here, so the next setup may release it.
+        dontdestroyme = false;
 		        yield return 0;
     }
 
@@ -791,6 +804,8 @@ public class ImageLoader : MonoBehaviour {
 
         yield return new WaitForEndOfFrame();
         StartCoroutine( SetupTexture(nt,true));
+        // nt is this loader's own texture, so the next setup may release it.
+        dontdestroyme = false;
         yield return 0;
     }
 

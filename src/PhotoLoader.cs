@@ -109,6 +109,7 @@ public class PhotoLoader : MonoBehaviour
             // Images under 64 px on either side count as unusable, and their slot gets hidden.
             if (tw < 64 || th < 64)
             {
+                Destroy(tex);
                 return null;
             }
 

@@ -53,8 +53,9 @@ public class ResizeTexture : MonoBehaviour
             {
 
                 //*** Nearest neighbour (testing)
-                vCenter.x = Mathf.Round(vCenter.x);
-                vCenter.y = Mathf.Round(vCenter.y);
+                // Rounding up past the last row or column stays on it.
+                vCenter.x = Mathf.Min(Mathf.Round(vCenter.x), vSourceSize.x - 1);
+                vCenter.y = Mathf.Min(Mathf.Round(vCenter.y), vSourceSize.y - 1);
 
                 //*** Calculate source index
                 int xSourceIndex = (int)((vCenter.y * vSourceSize.x) + vCenter.x);
@@ -73,11 +74,13 @@ public class ResizeTexture : MonoBehaviour
                 // The fractional parts become the lerp weights between neighbouring source pixels.
                 float xRatioY = vCenter.y - Mathf.Floor(vCenter.y);
 
-                //*** Get Pixel index's
+                //*** Get Pixel index's; the far neighbour stays on the last row or column
+                float xCeilX = Mathf.Min(Mathf.Ceil(vCenter.x), vSourceSize.x - 1);
+                float xCeilY = Mathf.Min(Mathf.Ceil(vCenter.y), vSourceSize.y - 1);
                 int xIndexTL = (int)((Mathf.Floor(vCenter.y) * vSourceSize.x) + Mathf.Floor(vCenter.x));
-                int xIndexTR = (int)((Mathf.Floor(vCenter.y) * vSourceSize.x) + Mathf.Ceil(vCenter.x));
-                int xIndexBL = (int)((Mathf.Ceil(vCenter.y) * vSourceSize.x) + Mathf.Floor(vCenter.x));
-                int xIndexBR = (int)((Mathf.Ceil(vCenter.y) * vSourceSize.x) + Mathf.Ceil(vCenter.x));
+                int xIndexTR = (int)((Mathf.Floor(vCenter.y) * vSourceSize.x) + xCeilX);
+                int xIndexBL = (int)((xCeilY * vSourceSize.x) + Mathf.Floor(vCenter.x));
+                int xIndexBR = (int)((xCeilY * vSourceSize.x) + xCeilX);
 
 
                 //*** Calculate Color

@@ -63,14 +63,14 @@ public class StarDay : MonoBehaviour {
 	    //download json
         if (p_json != null && p_json.ready)
         {
-            // An error, missing text or text under 5 characters is ignored; the pipe is dropped
-            // either way, so the list is built only once.
+            // An error, missing text, text under 5 characters or text that is no JSON object is
+            // ignored; the pipe is dropped either way, so the list is built only once.
             if (p_json.error != null || p_json.outputText == null || p_json.outputText.Length < 5) { }
             else
             {
                 print(p_json.outputText);
                 var dict = Json.Deserialize(p_json.outputText) as Dictionary<string, object>;
-                if (dict["status"].Equals("OK"))
+                if (dict != null && dict["status"].Equals("OK"))
                 {
                 List<object> data = dict["data"] as List<object>;
 
@@ -102,6 +102,12 @@ public class StarDay : MonoBehaviour {
             img = images[trytoset].p_pic.outputSprite;
             trytoset = -1;
             PhotoLoader.Instance.SetImage(img.texture);
+        }
+        // A finished download without a sprite has failed: polling stops and the overlay goes.
+        else if (trytoset >= 0 && images[trytoset].p_pic.ready)
+        {
+            trytoset = -1;
+            PhotoLoader.Instance.Processing.SetActive(false);
         }
 
         //thumb

@@ -23,6 +23,9 @@ public class TextureScaler {
         // ReadPixels copies from the active render target, which _gpu_scale has just set. Nothing
         // may change the render target between the two calls.
         result.ReadPixels(texR, 0, 0, true);
+        result.Apply(true);
+        Object.Destroy(RenderTexture.active);
+        RenderTexture.active = null;
         return result;
     }
 
@@ -35,12 +38,14 @@ public class TextureScaler {
         tex.Resize(width, height);
         tex.ReadPixels(texR, 0, 0, true);
         tex.Apply(true);
+        Object.Destroy(RenderTexture.active);
+        RenderTexture.active = null;
     }
 
   
     /// <summary>
     /// The RenderTexture is left as the active render target, and the callers rely on that for
-    /// ReadPixels.
+    /// ReadPixels, then release it.
     /// </summary>
     static void _gpu_scale(Texture2D src, int width, int height, FilterMode fmode) {
         //We need the source texture in VRAM because we render with it

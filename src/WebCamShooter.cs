@@ -19,6 +19,7 @@ public class WebCamShooter : MonoBehaviour {
     public void ChangeCam()
     {
         mCamera.Stop();
+        Destroy(mCamera);
         WebCamDevice[] devices = WebCamTexture.devices;
         // Wraps back to the first device after the last one.
         camidx = (camidx + 1) % devices.Length;

@@ -63,8 +63,8 @@ public class WebSearch : MonoBehaviour
     public void SaveWordSearch()
     {
         ClearWebSearchData();
-        _keyword = inputText.text;
-        // Spaces become "+" for the query string.
+        // Reserved characters are escaped and spaces become "+" for the query string.
+        _keyword = System.Net.WebUtility.UrlEncode(inputText.text);
         while (_keyword.Contains(" "))
         {
             _keyword = _keyword.Replace(" ", "+");
@@ -100,17 +100,33 @@ public class WebSearch : MonoBehaviour
         WWW www = new WWW(_url);
         yield return www;
 
-        _jsonObj = JsonUtility.FromJson<JsonObj>(www.text);
+        // A failed request, or a body that is no result list, ends the wait with nothing shown.
+        _jsonObj = null;
+        if (www.error == null)
+        {
+            try { _jsonObj = JsonUtility.FromJson<JsonObj>(www.text); }
+            catch (System.ArgumentException) { }
+        }
+        www.Dispose();
+        if (_jsonObj == null || _jsonObj.searchResultList == null)
+        {
+            WaitTextGameObject.SetActive(false);
+            yield break;
+        }
 
         for (int i = 0; i < _jsonObj.searchResultList.Count; i++)
         {
             LinksOfTheImages.Add(_urlThumb + _jsonObj.searchResultList[i].imgurl);
         }
 
-        // With fewer than seven results nothing is shown and the wait text stays visible.
-        if (LinksOfTheImages.Count >= 7)
+        // Any results fill the first page; with none the wait text is hidden.
+        if (LinksOfTheImages.Count > 0)
         {
             StartCoroutine(Load7Images(true));
+        }
+        else
+        {
+            WaitTextGameObject.SetActive(false);
         }
     }
 
@@ -141,7 +157,7 @@ public class WebSearch : MonoBehaviour
 
     /// <summary>
     /// Fills each grid slot from the next link in order, advancing _linkCount; at the end of the
-    /// list it stops and shows only the previous button.
+    /// list it stops and shows only the previous button, which the first page does without.
     /// </summary>
     IEnumerator Load7Images(bool isLoadNext)
     {
@@ -149,7 +165,7 @@ public class WebSearch : MonoBehaviour
         {
             if (_linkCount == LinksOfTheImages.Count)
             {
-                previousB.SetActive(true);
+                previousB.SetActive(_linkCount > WebImages.Count);
                 nextB.SetActive(false);
                 _tempCount = _linkCount - i + WebImages.Count;
                 WaitTextGameObject.SetActive(false);
@@ -182,8 +198,9 @@ public class WebSearch : MonoBehaviour
                 progressBar.enabled = false;
                 progressBar.fillAmount = 0;
                 Texture2D tex = imageRequest.texture;
+                imageRequest.Dispose();
 
-                WebImages[i].sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one / 0.5f);
+                WebImages[i].sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
                    
                 WebImages[i].gameObject.SetActive(true);
                 WebImages[i].name = "img" + _linkCount.ToString();
@@ -230,8 +247,9 @@ public class WebSearch : MonoBehaviour
 		}
         PhotoLoader.Instance.Processing.SetActive(false);
         Texture2D tex = imageRequest.texture;
+        imageRequest.Dispose();
 
-        Sprite imgSprite = Sprite.Create(tex, new Rect(0, 0,tex.width, tex.height), Vector2.one / 0.5f);
+        Sprite imgSprite = Sprite.Create(tex, new Rect(0, 0,tex.width, tex.height), Vector2.one * 0.5f);
 
         ImagePreview.sprite = imgSprite;
         float coefX = tex.width / canvasRect.sizeDelta.x;
@@ -253,6 +271,7 @@ public class WebSearch : MonoBehaviour
             // Stops the pending full-size download so it can't reopen the preview after
             // cancelling.
             StopCoroutine(LoadHighQualityImage);
+            PhotoLoader.Instance.Processing.SetActive(false);
             selectedImage.GetComponentsInChildren<Image>()[1].sprite = null;
             selectedImage.GetComponentsInChildren<Button>(true)[0].gameObject.SetActive(false);
             selectedImage.SetActive(false);

@@ -29,7 +29,9 @@ public class DownloaderTests : GameTest
         var d = Downloader.instance;
         using (Serve())
         {
-            Assert.Equal(70, Wait(d.Download(Img, "a.png")).outputSprite.texture.width);
+            var p = Wait(d.Download(Img, "a.png"));
+            Assert.Same(p.outputTexture, p.outputSprite.texture);
+            Assert.Equal(70, p.outputTexture.width);
             Assert.Equal(60, Wait(d.Download(Img, "a.jpg")).outputTexture.height);
             Assert.StartsWith("{\"status\":\"OK\"", Wait(d.Download(Json, "s.txt")).outputText);
         }
@@ -37,9 +39,9 @@ public class DownloaderTests : GameTest
         Assert.Equal(70, Wait(d.Download(Img, "a.png")).outputTexture.width);
         Assert.Equal(60, Wait(d.Download(Img, "a.jpg")).outputSprite.texture.height);
         Assert.StartsWith("{\"status\":\"OK\"", Wait(d.Download(Json, "s.txt")).outputText);
-        var p = Wait(d.Download(Img, "a.png", true));
-        Assert.NotNull(p.error);
-        Assert.Null(p.outputTexture);
+        var failed = Wait(d.Download(Img, "a.png", true));
+        Assert.NotNull(failed.error);
+        Assert.Null(failed.outputTexture);
     }
 
     [Fact]
@@ -65,7 +67,9 @@ public class DownloaderTests : GameTest
         LoadScene("Final");
         var d = Downloader.instance;
         using var s = Serve();
-        Assert.Equal(70, Wait(d.DownloadAdvert(Img)).outputSprite.texture.width);
+        var p = Wait(d.DownloadAdvert(Img));
+        Assert.Same(p.outputTexture, p.outputSprite.texture);
+        Assert.Equal(70, p.outputTexture.width);
         Assert.Contains("image_url", Wait(d.DownloadAdvert("http://ads.example/getAdvert.php")).outputText);
         Assert.Empty(Directory.GetFiles(Downloader.Cache_path, "*.png"));
         Assert.Equal("404 Not Found", Wait(d.DownloadAdvert("http://ads.example/x.png")).error);

@@ -146,6 +146,10 @@ public class FaceTests : GameTest
         Assert.Equal((480, 320), (l.texture.width, l.height));
         Assert.Equal(before[269 + 100 * 320], l.texture.GetPixel(100, 50));
         Assert.Equal(new Vector2(1, 1.5f), l.aspect);
+        var turned = l.texture;
+        l.RotateTexture(true);
+        Assert.True(Host.RunUntil(() => l.width == 320 && !l.processing.activeSelf, 5));
+        Assert.True(turned == null);
         PhotoLoader.isNeedPhotoLoader = false;
         l.OnBack();
         Assert.True(Host.RunUntil(() => Host.ActiveScene == "Final", 2));

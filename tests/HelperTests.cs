@@ -185,8 +185,11 @@ public class HelperTests : GameTest
         Assert.Equal(1 / 3f, bil.GetPixel(2, 1).g, 2);
         Assert.Equal(0f, avg.GetPixel(0, 0).r, 2);
         Assert.Equal(0.375f, avg.GetPixel(1, 1).g, 2);
+        Assert.Equal(0.75f, ResizeTexture.ResizeSourceTexture(tex, ImageFilterMode.Nearest, 9, 9).GetPixel(8, 8).r, 2);
+        Assert.Equal(0.75f, ResizeTexture.ResizeSourceTexture(tex, ImageFilterMode.Biliner, 8, 8).GetPixel(7, 7).g, 2);
 
         var scaled = TextureScaler.scaled(tex, 2, 2);
+        Assert.True(RenderTexture.active == null);
         Assert.Equal(2, scaled.width);
         Assert.True(scaled.GetPixel(0, 0).r < scaled.GetPixel(1, 0).r);
         Assert.True(scaled.GetPixel(0, 0).g < scaled.GetPixel(0, 1).g);

@@ -65,10 +65,12 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         l.LoadImageFromSave(1);
         Assert.False(l.processing.activeSelf);
         l.LoadImageFromSave(0);
-        Assert.True(Host.RunUntil(() => l.width == 120, 2));
+        Assert.True(Host.RunUntil(() => l.texture != null && l.texture.width == 120, 2));
+        var saved = l.texture;
         StarDay.img = Sprite.Create(new Texture2D(70, 80), new Rect(0, 0, 70, 80), Vector2.zero);
         l.LoadImageFromSave(3);
         Assert.True(Host.RunUntil(() => l.texture == StarDay.img.texture, 2));
+        Assert.True(saved == null);
     }
 
     [Fact]
@@ -120,6 +122,10 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         cam.Accept();
         Assert.True(Host.RunUntil(() => l.width == 30 && l.height == 40, 2));
         Assert.True(cam.prevcam.activeSelf);
+        WebCamTexture.RotationAngle = 180;
+        l.GetImageFromCamera();
+        Object.FindObjectOfType<WebCamShooter>().Accept();
+        Assert.True(Host.RunUntil(() => l.width == 40 && l.height == 30 && l.texture.width == 40, 2));
         WebCamTexture.RotationAngle = 0;
 
         l.GetImageFromCamera();
@@ -139,6 +145,10 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         var star = Object.FindObjectOfType<StarDay>();
         var slots = star.ImagesContent;
         Assert.True(Host.RunUntil(() => slots.GetChild(2).GetComponent<Image>().sprite?.texture.width == 72, 3));
+        File.Delete(Path.Combine(s.ImagesFolder, "s0.png"));
+        star.SetImage();
+        Assert.True(Host.RunUntil(() => !PhotoLoader.Instance.Processing.activeSelf, 3));
+        Png(s.ImagesFolder, "s0.png", 70, 80);
         Assert.True(slots.GetChild(0).gameObject.activeSelf);
         Assert.False(slots.GetChild(3).gameObject.activeSelf);
         for (int i = 0; i < 4; i++) star.NextImage();
@@ -195,6 +205,9 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         Assert.Equal("img1", ws.WebImages[0].name);
         ws.SelectImage(2);
         Assert.True(ws.selectedImage.activeSelf);
+        ws.CancelImage();
+        Assert.False(PhotoLoader.Instance.Processing.activeSelf);
+        ws.SelectImage(2);
         Assert.True(Host.RunUntil(() => ws.ImagePreview.sprite != null, 3));
         Assert.Equal(72, ws.ImagePreview.sprite.texture.width);
         ws.CancelImage();
@@ -208,16 +221,19 @@ public class PhotoSourceTests : GameTest, System.IDisposable
     }
 
     [Fact]
-    public void WebSearchNeedsSevenResultsAndReusesCachedThumbs()
+    public void WebSearchShowsFewResultsEndsFailedSearchesAndReusesCachedThumbs()
     {
         using var s = Serve(Found);
         LoadScene("Final");
         var ws = Object.FindObjectOfType<WebSearch>();
         ws.inputText.text = "emu";
         ws.SaveWordSearch();
-        Run(1);
-        Assert.True(ws.WaitTextGameObject.activeSelf);
-        Assert.False(ws.WebImages[0].enabled || ws.nextB.activeSelf);
+        Assert.True(Host.RunUntil(() => ws.WebImages[0].enabled, 3));
+        Assert.False(ws.WaitTextGameObject.activeSelf || ws.WebImages[1].enabled || ws.nextB.activeSelf || ws.previousB.activeSelf);
+        Device.InternetReachable = false;
+        ws.SaveWordSearch();
+        Assert.True(Host.RunUntil(() => !ws.WaitTextGameObject.activeSelf, 2));
+        Device.InternetReachable = true;
         WebSearch.casheImages = true;
         ws.inputText.text = "cat dog";
         ws.SaveWordSearch();
