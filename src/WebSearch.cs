@@ -65,10 +65,6 @@ public class WebSearch : MonoBehaviour
         ClearWebSearchData();
         // Reserved characters are escaped and spaces become "+" for the query string.
         _keyword = System.Net.WebUtility.UrlEncode(inputText.text);
-        while (_keyword.Contains(" "))
-        {
-            _keyword = _keyword.Replace(" ", "+");
-        }
 
         StartCoroutine(GetImagesFromWeb());
 
@@ -119,15 +115,8 @@ public class WebSearch : MonoBehaviour
             LinksOfTheImages.Add(_urlThumb + _jsonObj.searchResultList[i].imgurl);
         }
 
-        // Any results fill the first page; with none the wait text is hidden.
-        if (LinksOfTheImages.Count > 0)
-        {
-            StartCoroutine(Load7Images(true));
-        }
-        else
-        {
-            WaitTextGameObject.SetActive(false);
-        }
+        // Any results fill the first page; with none, Load7Images only ends the wait.
+        StartCoroutine(Load7Images(true));
     }
 
     public void LoadImagesB(bool isLoadNext)
