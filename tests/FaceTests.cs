@@ -25,7 +25,7 @@ public class FaceTests : GameTest
 
     static bool Ready(ImageLoader l) => l.marker_mouth.activeSelf && !l.processing.activeSelf;
 
-    // J7+J8+J9: astronaut face cropped, markers placed on the eyes and the mouth, accepted and fitted on the head.
+    // The astronaut face is cropped, markers placed on the eyes and the mouth, accepted and fitted on the head.
     [Fact]
     public void FaceIsCroppedMarkedAcceptedAndFittedOnTheHead()
     {
@@ -134,7 +134,7 @@ public class FaceTests : GameTest
 
     static void Touch(params Vector3[] at) => Input.SetTouches(Array.ConvertAll(at, p => new Touch { position = Camera.main.WorldToScreenPoint(p) }));
 
-    // J7/J8 without a face: popup, markers kept, photo turned 90 degrees, back to "Final".
+    // Without a face: popup, markers kept, photo turned 90 degrees, back to "Final".
     [Fact]
     public void NoFaceKeepsMarkersRotatesAndGoesBack()
     {
@@ -156,7 +156,7 @@ public class FaceTests : GameTest
         Assert.True(PhotoLoader.isNeedPhotoLoader);
     }
 
-    // J8: a marker dragged by touch stops at the view bound; the photo pans; pinch zoom stays in 2..6; J7: the crop's back button goes to the menu.
+    // A marker dragged by touch stops at the view bound; the photo pans; pinch zoom stays in 2..6; the crop's back button goes to the menu.
     [Fact]
     public void MarkersDragWithinLimitsPhotoPansAndZooms()
     {

@@ -33,7 +33,7 @@ public class PhotoEditTests : GameTest
 
     static void Same(Texture2D a, int ax, int ay, Texture2D b, int bx, int by) => Assert.Equal(a.GetPixel(ax, ay), b.GetPixel(bx, by));
 
-    // J6: the frame dragged to (200,-100) is cut out of the 400x300 photo and handed to ImageLoader.
+    // The frame dragged to (200,-100) is cut out of the 400x300 photo and handed to ImageLoader.
     [Fact]
     public void EndEditHandsTheFramedPixelsToTheLoader()
     {
@@ -58,7 +58,7 @@ public class PhotoEditTests : GameTest
         Assert.True(Host.RunUntil(() => l.width == 286 && !l.processing.activeSelf, 5));
     }
 
-    // J6: corner handles clamp to the image; cut, rotate both ways and cancel.
+    // Corner handles clamp to the image; cut, rotate both ways and cancel.
     [Fact]
     public void HandlesClampCutRotatesAndCancelRestores()
     {
@@ -102,7 +102,7 @@ public class PhotoEditTests : GameTest
         Assert.Equal(new Color(0.23137255f, 0.23137255f, 0.23137255f, 0.5019608f), e.editImage.color);
     }
 
-    // J6: outside share mode big photos shrink to 800 wide or 600 tall; the panel tweens closed and open.
+    // Outside share mode big photos shrink to 800 wide or 600 tall; the panel tweens closed and open.
     [Fact]
     public void NonShareScalesBigPhotosAndPanelTweens()
     {
@@ -138,7 +138,7 @@ public class PhotoEditTests : GameTest
         finally { EditToolOld.IsShare = true; }
     }
 
-    // J6: one finger moves the frame (child counter-moves), two fingers scale it within 300..room.
+    // One finger moves the frame (child counter-moves), two fingers scale it within 300..room.
     [Fact]
     public void MoveOrScaleMovesWithOneFingerAndScalesWithTwo()
     {
@@ -165,7 +165,7 @@ public class PhotoEditTests : GameTest
         Assert.Equal(new Vector2(300, 300), m.sizeDelta);
     }
 
-    // J6: the narrower photo is resized to the other's height and they are laid side by side.
+    // The narrower photo is resized to the other's height and they are laid side by side.
     [Fact]
     public void MergeTwoPhotoPutsThemSideBySide()
     {
