@@ -20,38 +20,38 @@ public class CopySettings : MonoBehaviour {
 	// copies layer attribs
 	void CopyAttribs(Transform input, Transform output) {
 		for (int j=0; j<output.childCount; j++) {
-			Transform tInput = output.GetChild(j);
+			Transform destChild = output.GetChild(j);
 			bool doesExist = false;
 			for (int i=0; i<input.childCount; i++) {
-				Transform tOutput = input.GetChild(i);
-				if (tOutput.name == tInput.name) {
+				Transform sourceChild = input.GetChild(i);
+				if (sourceChild.name == destChild.name) {
 					doesExist = true;
-					ForceSortLayer fo = tOutput.GetComponent<ForceSortLayer>();
-					if (fo != null) {
-						ForceSortLayer fi = tInput.GetComponent<ForceSortLayer>();
-						if (fi == null)
-							fi = tInput.gameObject.AddComponent<ForceSortLayer>();
-						fi.sortLayer = fo.sortLayer;
-						fi.layerorder = fo.layerorder;
+					ForceSortLayer sourceSort = sourceChild.GetComponent<ForceSortLayer>();
+					if (sourceSort != null) {
+						ForceSortLayer destSort = destChild.GetComponent<ForceSortLayer>();
+						if (destSort == null)
+							destSort = destChild.gameObject.AddComponent<ForceSortLayer>();
+						destSort.sortLayer = sourceSort.sortLayer;
+						destSort.layerorder = sourceSort.layerorder;
 					}
 
-					Renderer ro = tOutput.GetComponent<Renderer>();
-					if (ro!=null) {
-						Renderer ri = tInput.GetComponent<Renderer>();
-						if (ri != null)
-							ri.sharedMaterials = ro.sharedMaterials;
+					Renderer sourceRenderer = sourceChild.GetComponent<Renderer>();
+					if (sourceRenderer!=null) {
+						Renderer destRenderer = destChild.GetComponent<Renderer>();
+						if (destRenderer != null)
+							destRenderer.sharedMaterials = sourceRenderer.sharedMaterials;
 					}
 
-					tInput.gameObject.layer = tOutput.gameObject.layer;
-					tInput.gameObject.tag = tOutput.gameObject.tag;
-					tInput.gameObject.SetActive(tOutput.gameObject.activeInHierarchy);
+					destChild.gameObject.layer = sourceChild.gameObject.layer;
+					destChild.gameObject.tag = sourceChild.gameObject.tag;
+					destChild.gameObject.SetActive(sourceChild.gameObject.activeInHierarchy);
 					
 				}
 			}
 			// Children with no same-named source are prefixed with "*" to flag them, and each
 			// rerun adds another prefix.
 			if (!doesExist)
-				tInput.name = "*"+tInput.name;
+				destChild.name = "*"+destChild.name;
 		}
 	}
 }

@@ -9,7 +9,7 @@ public class Curver : MonoBehaviour {
         /// <param name="arrayToCurve">An array of Vector3 values that represent a discreet set of points to smooth</param>
         /// <param name="smoothness">A multiplier for both sent and returned values - if 
         /// you send 5 values and sent 1 for smoothness, you will also get 5 values. If you 
-        /// send 5 values and 10 for smoothness, you get 25 values back.  
+        /// send 5 values and 10 for smoothness, you get 50 values back.  
         /// </param>
         /// <returns>An array of values representing the original array passed in as a parameter smoothed
         /// by being piped through a Bezier-Spline interpolation algorithm </returns>

@@ -2,19 +2,19 @@ using UnityEngine;
 
 public class Descaler : MonoBehaviour {
 
-	Vector3	str;
+	Vector3	startScale;
 
 	// Use this for initialization
 	void Start () {
-		str = transform.localScale;
+		startScale = transform.localScale;
 	}
 	
 	// Update is called once per frame
 	void Update () {
-		Vector3 vec = str;
-		// Keeps on-screen size constant: the scale is original * orthoSize / 6, so ortho size 3
-		// gives half scale.
-		vec*=Camera.main.orthographicSize/6f;
-		transform.localScale = vec;
+		Vector3 scale = startScale;
+		// Keeps on-screen size constant: the scale is original * orthoSize / ORTHOSIZE_MAX, so ortho
+		// size 3 gives half scale.
+		scale*=Camera.main.orthographicSize/Constants.ORTHOSIZE_MAX;
+		transform.localScale = scale;
 	}
 }

@@ -55,7 +55,7 @@ internal class ExtrasPanel : MonoBehaviour
     private Toggle _activeAge;
     private bool _isNeedResize;
 	private MainPlayController _mainPlayController;
-	private Vector2 _panelScale;
+	private Vector2 _panelSize;
     public Text PitcText;
 
     public MainPlayController PlayController => _mainPlayController ?? (_mainPlayController = FindObjectOfType<MainPlayController>());
@@ -94,20 +94,20 @@ internal class ExtrasPanel : MonoBehaviour
         _activeAge = Level2Toggles[0];
 		ButtonMic.transform.parent.gameObject.SetActive(false);
         Instance = this;
-        _panelScale = Level3ButtonPanel.sizeDelta;
+        _panelSize = Level3ButtonPanel.sizeDelta;
         UpdateView();
-		var ii = 0;
+		var slot = 0;
 		// Fills PlayController.Masks with slots 0 to 7 for the man and 8 to 15 for the woman, two
-		// variants per age. For example, age 75 (ii = 4) fills the man slots 4 and 5 and the woman
+		// variants per age. For example, age 75 (slot = 4) fills the man slots 4 and 5 and the woman
 		// slots 12 and 13.
-		foreach (var textureN in new[] {45, 60, 75, 90})
+		foreach (var age in new[] {45, 60, 75, 90})
 		{
-			PlayController.Masks[ii] = GetMask(true, textureN, 1);
-			PlayController.Masks[ii + 1] = GetMask(true, textureN, 2);
-			PlayController.Masks[ii + 8] = GetMask(false, textureN, 1);
-			PlayController.Masks[ii + 9] = GetMask(false, textureN, 2);
+			PlayController.Masks[slot] = GetMask(true, age, 1);
+			PlayController.Masks[slot + 1] = GetMask(true, age, 2);
+			PlayController.Masks[slot + 8] = GetMask(false, age, 1);
+			PlayController.Masks[slot + 9] = GetMask(false, age, 2);
 
-			ii += 2;
+			slot += 2;
 		}
 		PlayController.UpdateMask(IsMan ? 0: 8);
 
@@ -116,9 +116,8 @@ internal class ExtrasPanel : MonoBehaviour
 	private static Texture2D GetMask(bool man, int age, int ext)
 	{
 		// For example, this builds Masks/MAN/face/m75-1.
-		var textureR = Resources.Load<Texture2D>("Masks" + Path.DirectorySeparatorChar + (man ? "MAN" : "WOMAN") + Path.DirectorySeparatorChar +
+		return Resources.Load<Texture2D>("Masks" + Path.DirectorySeparatorChar + (man ? "MAN" : "WOMAN") + Path.DirectorySeparatorChar +
 						  "face" + Path.DirectorySeparatorChar + (man ? "m" : "w") + age + "-" + ext);
-		return textureR;
 	}
 
 	public void MenButtonClick()
@@ -212,7 +211,7 @@ internal class ExtrasPanel : MonoBehaviour
 		{
             // The height stays fixed at 120. The width slides toward the width saved in Start at
             // 9000 units per second.
-            Level3ButtonPanel.sizeDelta = new Vector2(Mathf.MoveTowards(Level3ButtonPanel.sizeDelta.x, _panelScale.x, Time.deltaTime * 9000f), 120f);
+            Level3ButtonPanel.sizeDelta = new Vector2(Mathf.MoveTowards(Level3ButtonPanel.sizeDelta.x, _panelSize.x, Time.deltaTime * 9000f), 120f);
 		}
 		// Checked every frame: the mic button shows only while both vms and vRepeater are enabled.
 		if (PlayController != null && PlayController.vms.enabled && PlayController.vRepeater.enabled)
@@ -237,21 +236,21 @@ internal class ExtrasPanel : MonoBehaviour
 			return;
 		}
 		// This value is 1-based here and becomes the 0-based age index further down.
-		var num2 = Level2Toggles.ToList().IndexOf(Level2Toggles.First(toggle => toggle.isOn)) + 1;
-		if (num2 < 0)
+		var ageIndex = Level2Toggles.ToList().IndexOf(Level2Toggles.First(toggle => toggle.isOn)) + 1;
+		if (ageIndex < 0)
 		{
 			Level3ButtonPanel.gameObject.SetActive(false);
             MaskText.text = $"Random Mask {0} ({0})";
 			NoMask(true);
 		}
 		
-		var num3 = 0;
+		var extraNumber = 0;
 		if (Level3Toggles.Any(toggle => toggle.isOn))
 		{
-			num3 = Level3Toggles.ToList().IndexOf(Level3Toggles.First(toggle => toggle.isOn)) + 1;
+			extraNumber = Level3Toggles.ToList().IndexOf(Level3Toggles.First(toggle => toggle.isOn)) + 1;
 		}
-		num2--;
-		if (num2 >= 0)
+		ageIndex--;
+		if (ageIndex >= 0)
 		{
 			// && binds tighter than ||, so any call that is not an age click swaps the mask, and
 			// an age click swaps it only if its toggle is on.
@@ -266,12 +265,12 @@ internal class ExtrasPanel : MonoBehaviour
 				}
 				// This matches the layout from Start. For example, a woman at age index 2 with
 				// variant 1 gives 2*2 + 1 + 8 = 13.
-				int num = (num2*2) + _currentMasks[num2] + (IsMan ? 0 : 8);
-				if (num2 >= 0)
+				int maskIndex = (ageIndex*2) + _currentMasks[ageIndex] + (IsMan ? 0 : 8);
+				if (ageIndex >= 0)
 				{
-					MaskText.text = $"Random Mask {num} ({num3})";
+					MaskText.text = $"Random Mask {maskIndex} ({extraNumber})";
 				}
-				PlayController.UpdateMask(num);
+				PlayController.UpdateMask(maskIndex);
 			}
         }
         // All extra renderers are hidden first, so only the parts of the first extra that is on
@@ -288,11 +287,11 @@ internal class ExtrasPanel : MonoBehaviour
             if (toggle.isOn)
             {
                 // Every part is optional. A missing resource leaves its renderer hidden.
-                var texL = GetSprite("eye_l", i + 1);
-                var texR = GetSprite("eye_r", i + 1);
-                var mouth = GetSprite("mouth", i + 1);
-                var nouse = GetSprite("nose", i + 1);
-                var mask = GetSprite("mask", i + 1);
+                var texL = GetExtraTexture("eye_l", i + 1);
+                var texR = GetExtraTexture("eye_r", i + 1);
+                var mouth = GetExtraTexture("mouth", i + 1);
+                var nose = GetExtraTexture("nose", i + 1);
+                var mask = GetExtraTexture("mask", i + 1);
                 if (texL != null)
                 {
                     PlayController.eyeLRenderer.gameObject.SetActive(true);
@@ -304,10 +303,10 @@ internal class ExtrasPanel : MonoBehaviour
                     PlayController.eyeRRenderer.material.mainTexture = texR;
                 }
 
-                if (nouse != null)
+                if (nose != null)
                 {
                     PlayController.noseRenderer.gameObject.SetActive(true);
-                    PlayController.noseRenderer.material.mainTexture = nouse;
+                    PlayController.noseRenderer.material.mainTexture = nose;
                 }
                 if (mouth != null)
                 {
@@ -330,10 +329,10 @@ internal class ExtrasPanel : MonoBehaviour
         }
     }
 
-	private Texture GetSprite(string type, int ext, bool isSeccond = false)
+	private Texture GetExtraTexture(string type, int ext, bool isSecond = false)
 	{
-		// For example, this gives "m3", or "w3_2" when isSeccond is set.
-		var name = string.Format(isSeccond ? "{0}{1}_2" : "{0}{1}", IsMan ? "m" : "w", ext);
+		// For example, this gives "m3", or "w3_2" when isSecond is set.
+		var name = string.Format(isSecond ? "{0}{1}_2" : "{0}{1}", IsMan ? "m" : "w", ext);
 		return Resources.Load<Texture>("Masks" + Path.DirectorySeparatorChar + (IsMan ? "MAN" : "WOMAN") + Path.DirectorySeparatorChar + type + Path.DirectorySeparatorChar + name);
     }
 
@@ -401,52 +400,52 @@ internal class ExtrasPanel : MonoBehaviour
 	{
 		for (var i = 0; i < 4; i++)
 		{
-			UpdateToogle(Level2Toggles[i], GetPhotoSetting("L2_" + i));
+			UpdateToggle(Level2Toggles[i], GetPhotoSetting("L2_" + i));
         }
 		for (var i = 0; i < 10; i++)
 		{
-			var toogle = UpdateExtrasToogle(Level3Toggles[i].gameObject, GetPhotoSetting("L3_" + i));
-		    if (toogle != null)
+			var toggle = UpdateExtrasToggle(Level3Toggles[i].gameObject, GetPhotoSetting("L3_" + i));
+		    if (toggle != null)
 		    {
-		        toogle.GetChild(0).GetComponent<Text>().text = _level3Prices[i].ToString();
+		        toggle.GetChild(0).GetComponent<Text>().text = _level3Prices[i].ToString();
 		    }
         }
 		for (var i = 0; i < 6; i++)
 		{
-			UpdateToogle(Level4Buttons[i].gameObject, GetPhotoSetting("L4_" + i));
+			UpdateToggle(Level4Buttons[i].gameObject, GetPhotoSetting("L4_" + i));
 		}
-        UpdateToogle(NormalVoiceToggle, GetPhotoSetting("NormalVoice"));
+        UpdateToggle(NormalVoiceToggle, GetPhotoSetting("NormalVoice"));
     }
 
-	private static void UpdateToogle(Component toogle, bool value)
+	private static void UpdateToggle(Component toggle, bool value)
 	{
-		UpdateToogle(toogle.gameObject, value);
+		UpdateToggle(toggle.gameObject, value);
 	}
 
-    private static Transform UpdateExtrasToogle(GameObject toogle, bool value)
+    private static Transform UpdateExtrasToggle(GameObject toggle, bool value)
 	{
 	   
 
 			// The "Image" child holds the price. Its first child is hidden once the extra is owned
 			// and is returned so the caller can write the price.
-			var price = toogle.transform.FindChild("Image");
+			var price = toggle.transform.FindChild("Image");
             if (price != null)
             {
-                var obj = price.transform.GetChild(0);
-                if (obj != null)
+                var priceLabel = price.transform.GetChild(0);
+                if (priceLabel != null)
                 {
-                    obj.gameObject.SetActive(!value);
+                    priceLabel.gameObject.SetActive(!value);
                 }
-                return obj;
+                return priceLabel;
             }
 		    return null;
 	}
      
 
-    private static void UpdateToogle(GameObject toogle, bool value)
+    private static void UpdateToggle(GameObject toggle, bool value)
 	{
-		var price = toogle.transform.FindChild("Image");
-		var normalImage = toogle.transform.FindChild("Normal");
+		var price = toggle.transform.FindChild("Image");
+		var normalImage = toggle.transform.FindChild("Normal");
 		if (price != null)
 		{
 			price.gameObject.SetActive(!value);

@@ -473,7 +473,7 @@ public class MainPlayController : MonoBehaviour
 
 	    public void DisableVMS()
 	    {
-		Debug.Log("DisableVMS" + Environment.StackTrace.ToString());
+		Debug.Log("DisableVMS" + Environment.StackTrace);
 	        vms.enabled = false;
 	        vRepeater.enabled = false;
 	    }

@@ -9,16 +9,16 @@ public class NormalShareImage : MonoBehaviour {
 
 		// Example: globalscale 1, max 2, scale x 10 gives 1/2*10/2 = 2.5.
 		cam.orthographicSize=ImageLoader.prev_loader.globalscale/ImageLoader.prev_loader.def_max_globalscale*ImageLoader.prev_loader.transform.localScale.x/2;
-		Vector3 camP=cam.transform.position;
-		camP.x=-cam.orthographicSize;
-		camP.y=cam.orthographicSize/2;
-		cam.transform.position=camP;
+		Vector3 pos=cam.transform.position;
+		pos.x=-cam.orthographicSize;
+		pos.y=cam.orthographicSize/2;
+		cam.transform.position=pos;
 
 		transform.localScale=ImageLoader.prev_loader.transform.localScale;
-		camP=transform.position;
-		camP.x=-cam.orthographicSize*2;
-		camP.y=ImageLoader.prev_loader.transform.position.y;
-		transform.position=camP;
+		pos=transform.position;
+		pos.x=-cam.orthographicSize*2;
+		pos.y=ImageLoader.prev_loader.transform.position.y;
+		transform.position=pos;
 	}
 
 	void Update () {

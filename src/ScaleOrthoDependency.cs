@@ -9,11 +9,9 @@ public class ScaleOrthoDependency : MonoBehaviour {
 	IEnumerator Start () {
 		// Sampled once, one second after Start. Later camera changes are not followed.
 		yield return new WaitForSeconds(1.0f);
-		// Example: ortho size 5 with a maximum of 10 gives scale 0.5.
+		// Example: ortho size 3 with the maximum of 6 gives scale 0.5.
 		float newScaleParam=mainCam.orthographicSize/Constants.ORTHOSIZE_MAX;
-		Vector3 newTrans=new Vector3(newScaleParam, newScaleParam, 1);
-		
-		transform.localScale = newTrans;
+		transform.localScale = new Vector3(newScaleParam, newScaleParam, 1);
 	
 	}
 	

@@ -15,8 +15,8 @@ public class ShareMenu : MonoBehaviour {
     public GameObject popup_sharebonus;
     public PopupError popup_error;
 
-    Vector2 start_width;
-    Vector2 end_width;
+    Vector2 start_size;
+    Vector2 end_size;
     Vector2 size;
     public bool open;
 
@@ -124,7 +124,7 @@ public class ShareMenu : MonoBehaviour {
     {
         // Only flips the open flag; Update animates the panel toward 800 high or back to its start
         // height.
-        end_width.y = 800;
+        end_size.y = 800;
         open = !open;
         if (bubble.activeSelf) bubble.SetActive(false);
     }
@@ -133,10 +133,10 @@ public class ShareMenu : MonoBehaviour {
     void Start() {
         open = false;
         // The start height is read once here, and closing always eases back to it.
-        start_width = back.GetComponent<RectTransform>().sizeDelta;
-        size = start_width;
-        end_width = size;
-        end_width.y = 800;
+        start_size = back.sizeDelta;
+        size = start_size;
+        end_size = size;
+        end_size.y = 800;
 
         if (bubble.activeInHierarchy) bubble.SetActive(false);
     }
@@ -148,20 +148,20 @@ public class ShareMenu : MonoBehaviour {
             if (!back.gameObject.activeInHierarchy) back.gameObject.SetActive(true);
             // Moves by gap × deltaTime × 3, so at 60 fps it covers about 5% of the remaining gap
             // per frame.
-            size.y += (end_width.y - size.y) * Time.deltaTime * 3f;
+            size.y += (end_size.y - size.y) * Time.deltaTime * 3f;
         }
         else
         {
             if (back.gameObject.activeInHierarchy)
             {
-                size.y += (start_width.y - size.y) * Time.deltaTime * 3f;
+                size.y += (start_size.y - size.y) * Time.deltaTime * 3f;
                 // The easing never lands exactly, so the panel switches off once it is within 5
                 // units of its start height.
-                if (Mathf.Abs(start_width.y - size.y) < 5)
+                if (Mathf.Abs(start_size.y - size.y) < 5)
                     back.gameObject.SetActive(false);
             }
         }
         if (back.gameObject.activeInHierarchy)
-            back.GetComponent<RectTransform>().sizeDelta = size;
+            back.sizeDelta = size;
    }
 }

@@ -88,7 +88,6 @@ public class VideoEncoder : MonoBehaviour
     public static string GetExternalStorage()
     {
         if (jc == null) Init();
-        string r = jc.CallStatic<string>("GetExternalStorage");
-        return r;
+        return jc.CallStatic<string>("GetExternalStorage");
     }
 }

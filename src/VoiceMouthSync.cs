@@ -29,7 +29,7 @@ public class VoiceMouthSync : MonoBehaviour
     private Vector3 initialPosLip;
     public Transform jaw;
     private float LowF = 200f;
-    private float MoveBoneX;
+    private float moveJawY;
     private float moveLipY;
     private int nSamples = 256;
     MainPlayController mpController;
@@ -70,11 +70,11 @@ public class VoiceMouthSync : MonoBehaviour
     private void Init()
     {
         this.repeater = GetComponent<VoiceRepeater>();
-        this.repeater.RegisterStartListen(new VoiceRepeater.VoiceRepeaterEvent(StartListen));
-        this.repeater.RegisterStartTalking(new VoiceRepeater.VoiceRepeaterEvent(StartTalking));
-        this.repeater.RegisterEndTalking(new VoiceRepeater.VoiceRepeaterEvent(StopTalking));
-        this.repeater.RegisterTalking(new VoiceRepeater.TalkEvent(Talk));
-        this.repeater.RegisterTalkingLevelMute(new VoiceRepeater.TalkEvent(Mute));
+        this.repeater.RegisterStartListen(StartListen);
+        this.repeater.RegisterStartTalking(StartTalking);
+        this.repeater.RegisterEndTalking(StopTalking);
+        this.repeater.RegisterTalking(Talk);
+        this.repeater.RegisterTalkingLevelMute(Mute);
 
         if (Application.HasUserAuthorization(UserAuthorization.Microphone) == true)
         {
@@ -102,13 +102,13 @@ public class VoiceMouthSync : MonoBehaviour
         mpController.PlayMicrophoneAnim();
         // Rest positions are captured at each talk start; the jaw may drop a quarter of the
         // parent's y scale and the lip rise a twelfth.
-        this.initialPos = this.jaw.transform.position;
-        this.initialPosLip = this.topLip.transform.position;
+        this.initialPos = this.jaw.position;
+        this.initialPosLip = this.topLip.position;
         this.endPos = this.initialPos;
-        endPos.y -= transform.parent.transform.localScale.y / 4;
+        endPos.y -= transform.parent.localScale.y / 4;
 
         this.endPosLip = this.initialPosLip;
-        endPosLip.y += transform.parent.transform.localScale.y / 12;
+        endPosLip.y += transform.parent.localScale.y / 12;
 
         this.isNotTalking = false;
         isInIdle = false;
@@ -171,7 +171,7 @@ public class VoiceMouthSync : MonoBehaviour
     /// Running mean over the last filterSize values; until the ring fills it divides by the count
     /// seen so far, e.g. after 2 values of 0.1 and 0.3 it returns 0.2.
     /// </summary>
-    public float SmoothMove(float sampleRate)
+    public float SmoothMove(float level)
     {
         // The ring is allocated only before the first sample, so a filterSize changed later does
         // not resize it.
@@ -180,15 +180,15 @@ public class VoiceMouthSync : MonoBehaviour
             this.filter = new float[this.filterSize];
         }
 
-        this.fSummary += sampleRate - this.filter[this.filterPosition];
-        this.filter[this.filterPosition++] = sampleRate;
+        this.fSummary += level - this.filter[this.filterPosition];
+        this.filter[this.filterPosition++] = level;
         if (this.filterPosition > this.SamplesSmooth)
         {
             this.SamplesSmooth = this.filterPosition;
         }
 
         this.filterPosition = this.filterPosition % this.filterSize;
-        return this.fSummary / (float)this.SamplesSmooth;
+        return this.fSummary / this.SamplesSmooth;
     }
 
     public void SetVolume(float volumeValue, float lowFreq = 0, float highFreq = 0, int fltrSize = 15)
@@ -217,31 +217,31 @@ public class VoiceMouthSync : MonoBehaviour
         // Bin index is freq * 256 / 44100; 100 Hz gives bin 0 and 300 Hz bin 1.
         int sampleLowFreq = (int)Mathf.Floor(freqLow * this.nSamples / this.freqMax);
         int sampleHighFreq = (int)Mathf.Floor(freqHigh * this.nSamples / this.freqMax);
-        float maxVolumeSpectum = 0.0f;
+        float spectrumSum = 0.0f;
         for (int i = sampleLowFreq; i <= sampleHighFreq; i++)
         {
-            maxVolumeSpectum += this.freqData[i];
+            spectrumSum += this.freqData[i];
         }
 
         // Mean bin magnitude over the inclusive range, so a single bin divides by 1.
-        return maxVolumeSpectum / (sampleHighFreq - sampleLowFreq + 1);
+        return spectrumSum / (sampleHighFreq - sampleLowFreq + 1);
     }
 
     public void ValidMoveMaker()
     {
         // Each SmoothMove call adds a sample, so the jaw and lip feed the filter twice per frame.
-        this.MoveBoneX = this.initialPos.y - this.SmoothMove(this.SimulateTones(this.LowF, this.HighF)) * this.volume;
+        this.moveJawY = this.initialPos.y - this.SmoothMove(this.SimulateTones(this.LowF, this.HighF)) * this.volume;
         this.moveLipY = this.initialPosLip.y + this.SmoothMove(this.SimulateTones(this.LowF, this.HighF)) * this.volume;
         // Clamps keep the jaw between its lowest point and rest, and the lip between rest and its
         // highest point.
-        this.MoveBoneX = Mathf.Clamp(this.MoveBoneX, this.endPos.y, this.initialPos.y);
+        this.moveJawY = Mathf.Clamp(this.moveJawY, this.endPos.y, this.initialPos.y);
         this.moveLipY = Mathf.Clamp(this.moveLipY, this.initialPosLip.y, this.endPosLip.y);
     }
 
     public void TalkMode()
     {
         this.ValidMoveMaker();
-        this.jaw.position = new Vector3(this.jaw.position.x, this.MoveBoneX, this.jaw.position.z);
+        this.jaw.position = new Vector3(this.jaw.position.x, this.moveJawY, this.jaw.position.z);
         this.topLip.position = new Vector3(this.topLip.position.x, this.moveLipY, this.topLip.position.z);
     }
 

@@ -279,11 +279,6 @@ public class VoiceRepeater : MonoBehaviour
         if (this.readyToRecord)
         {
 
-            int pos = this.posLastSample - 1;
-            if (pos < 0)
-            {
-                pos = 0;
-            }
             int speakPosition = CheckSpeak();
 
             if (!this.record)
@@ -332,8 +327,8 @@ public class VoiceRepeater : MonoBehaviour
                             this.startTalkingEvent();
                         }
 
-						ExtrasPanel repeter = GameObject.FindObjectOfType<ExtrasPanel>();
-						if (repeter != null && repeter.IsNormalVoice()) {
+						ExtrasPanel extrasPanel = GameObject.FindObjectOfType<ExtrasPanel>();
+						if (extrasPanel != null && extrasPanel.IsNormalVoice()) {
 							this.audioSource.pitch = .8f;
 						} else {
 							this.audioSource.pitch = 1.3f;
@@ -358,7 +353,7 @@ public class VoiceRepeater : MonoBehaviour
     private event VoiceRepeaterEvent startTalkingEvent;
     private event VoiceRepeaterEvent endTalkingEvent;
 
-    public delegate void TalkEvent(float volumen);
+    public delegate void TalkEvent(float volume);
     private event TalkEvent talkingEvent;
     private event TalkEvent talkingLevelMuteEvent;
 

@@ -46,14 +46,14 @@ namespace Misc
 					_rend.sharedMaterial.renderQueue=renderQueueIndex;
 				}
 			}
-			SpriteRenderer ren2=GetComponent<SpriteRenderer>();
-			if(ren2!=null)
+			SpriteRenderer spriteRenderer=GetComponent<SpriteRenderer>();
+			if(spriteRenderer!=null)
 			{
 				if(Application.isPlaying)
 				{
-					ren2.material.renderQueue=renderQueueIndex;
+					spriteRenderer.material.renderQueue=renderQueueIndex;
 				}else{
-					ren2.sharedMaterial.renderQueue=renderQueueIndex;
+					spriteRenderer.sharedMaterial.renderQueue=renderQueueIndex;
 				}
 			}
 		}
