@@ -70,14 +70,14 @@ public class CustomAdvert : MonoBehaviour
                     var jsonDict = Json.Deserialize (p_ad.outputText) as Dictionary<string, object>;
                     if (jsonDict != null && jsonDict ["status"].Equals ("OK")) {
                         var jsonList = jsonDict ["data"] as List<object>;
-                        var data1 = jsonList [0] as Dictionary<string, object>;
+                        var firstAd = jsonList [0] as Dictionary<string, object>;
                         // Devices reporting under 600 MB of system memory get the smaller image.
                         if (SystemInfo.systemMemorySize < 600) {
-                            adurl = data1 ["little_image_url"].ToString ();
+                            adurl = firstAd ["little_image_url"].ToString ();
                         } else {
-                            adurl = data1 ["image_url"].ToString ();
+                            adurl = firstAd ["image_url"].ToString ();
                         }
-                        adlink = data1 ["link_url"].ToString ();
+                        adlink = firstAd ["link_url"].ToString ();
                     }
                     if (adurl == string.Empty || adlink == string.Empty) {
                         errortimer = 3f;

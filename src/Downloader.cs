@@ -45,16 +45,16 @@ public class Downloader : MonoBehaviour {
 					p.outputText = File.ReadAllText(f_path);
 					break;
 				case ".png" :
-					Texture2D tex = new Texture2D(1, 1, TextureFormat.ARGB32, false, true);
-					tex.LoadImage(File.ReadAllBytes (f_path));
-					p.outputTexture = tex;
-					p.outputSprite = Sprite.Create (tex, new Rect (0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+					Texture2D pngTex = new Texture2D(1, 1, TextureFormat.ARGB32, false, true);
+					pngTex.LoadImage(File.ReadAllBytes (f_path));
+					p.outputTexture = pngTex;
+					p.outputSprite = Sprite.Create (pngTex, new Rect (0, 0, pngTex.width, pngTex.height), new Vector2(0.5f, 0.5f));
 					break;
 				case ".jpg" :
-					Texture2D tex2 = new Texture2D(1, 1, TextureFormat.RGB24, false, true);
-					tex2.LoadImage(File.ReadAllBytes (f_path));
-					p.outputTexture = tex2;
-					p.outputSprite = Sprite.Create (tex2, new Rect (0, 0, tex2.width, tex2.height), new Vector2(0.5f, 0.5f));
+					Texture2D jpgTex = new Texture2D(1, 1, TextureFormat.RGB24, false, true);
+					jpgTex.LoadImage(File.ReadAllBytes (f_path));
+					p.outputTexture = jpgTex;
+					p.outputSprite = Sprite.Create (jpgTex, new Rect (0, 0, jpgTex.width, jpgTex.height), new Vector2(0.5f, 0.5f));
 					break;
 			}
 			// Short delay so cached loads still complete asynchronously, like network ones.
@@ -72,8 +72,7 @@ public class Downloader : MonoBehaviour {
 					// The raw bytes are cached under file_name whatever the real format, so the
 					// extension decides how they are decoded later.
 					SaveTextureToFile(www.bytes, file_name);
-					Sprite spr = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-					p.outputSprite = spr;
+					p.outputSprite = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 					p.outputTexture = texture;
 				} else if (www.text != null) {
 					File.WriteAllText(f_path,www.text);
@@ -97,8 +96,7 @@ public class Downloader : MonoBehaviour {
 		if (www.error == null) {
 			Texture2D texture = www.texture;
 			if ((texture != null) && (texture.width != 8)) {
-				Sprite spr = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
-				p.outputSprite = spr;
+				p.outputSprite = Sprite.Create (texture, new Rect (0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
 				p.outputTexture = texture;
 			} else if (www.text != null) {
 				p.outputText = www.text;
@@ -130,12 +128,12 @@ public class Downloader : MonoBehaviour {
 	// **** 	Texture save and load		***
 	// ************************************
 
-	public void SaveTextureToFile(byte[] texture, string fileName) {
+	public void SaveTextureToFile(byte[] bytes, string fileName) {
 		string path = Cache_path + "/" + fileName;
-		File.WriteAllBytes(path, texture);
+		File.WriteAllBytes(path, bytes);
 	}
 
-	public byte[] LoadTextureToFile(string fileName) {
+	public byte[] LoadTextureFromFile(string fileName) {
 		string path = Cache_path + "/" + fileName;
 		return File.ReadAllBytes(path);
 	}

@@ -336,7 +336,7 @@ public class Fight : MonoBehaviour
     public void WatchAdsAdmob()
     {
         resetpops();
-        if (!ShowAdmob.instance.IsInterstisialsAdReady)
+        if (!ShowAdmob.instance.IsInterstitialAdReady)
         {
             if (CustomAdvert.instance.ad_ready)
             {
@@ -528,9 +528,9 @@ public class Fight : MonoBehaviour
 
         ShowAdmob.hide = PhotoLoader.Instance.GetImagePopup.activeInHierarchy || popup_shop.activeInHierarchy;
 
-        if (ShowAdmob.instance != null && ShowAdmob.instance.IsInterstisialsOpened)
+        if (ShowAdmob.instance != null && ShowAdmob.instance.IsInterstitialOpened)
         {
-            ShowAdmob.instance.IsInterstisialsOpened = false;
+            ShowAdmob.instance.IsInterstitialOpened = false;
             AdClosed();
         }
         // While recording, the record button blinks, and recording stops on its own once it passes

@@ -61,7 +61,7 @@ public class PhotoLoader : MonoBehaviour
         Control.PlayClick();
         if( ShowAdmob.instance != null)
         {
-            ShowAdmob.instance.StartIntersialAd();
+            ShowAdmob.instance.StartInterstitialAd();
         }
     }
 

@@ -11,16 +11,16 @@ public class ProgressMonitor : MonoBehaviour {
     {
         // Progress shows while sharing or while any monitor is active. SetActive runs only when
         // the state differs.
-        var instat = inshare;
+        var showProgress = inshare;
         for( int i = 0; i < monitors.Length; i++)
         {
             if( monitors[i].activeInHierarchy)
             {
-                instat = true;
+                showProgress = true;
             }
         }
 
-        if( progress.activeInHierarchy != instat)
-            progress.SetActive(instat);
+        if( progress.activeInHierarchy != showProgress)
+            progress.SetActive(showProgress);
     }
 }

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 public class SetupQuality : MonoBehaviour
 {
     public GameObject progress;
-    bool move = true;
+    bool loadPending = true;
 
     void Awake()
     {
@@ -27,9 +27,9 @@ public class SetupQuality : MonoBehaviour
     void Update()
     {
         // Cleared at once so the scene load starts only on the first frame.
-        if (move)
+        if (loadPending)
         {
-            move = false;
+            loadPending = false;
             StartCoroutine(LoadingScreen(SceneManager.LoadSceneAsync("title")));
         }
     }

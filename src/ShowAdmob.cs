@@ -6,19 +6,19 @@ public class ShowAdmob : MonoBehaviour
     public static bool showad = false, hide = false, refreshad = false;
 
     private const string MY_AD_UNIT_ID = "YOUR_ADMOB_BANNER_UNIT_ID";
-    private const string INTERSITIAL_ID = "YOUR_ADMOB_INTERSTITIAL_UNIT_ID";
+    private const string INTERSTITIAL_ID = "YOUR_ADMOB_INTERSTITIAL_UNIT_ID";
 
     public static ShowAdmob instance;
 
     [HideInInspector]
-    public bool IsInterstisialsAdReady = false, IsInterstisialsOpened = false;
+    public bool IsInterstitialAdReady = false, IsInterstitialOpened = false;
 
     bool prev_showad = false;
     bool isBannerVisible = false;
 
     BannerView banner1;
     InterstitialAd interstitial;
-    float inttimer = 5; //delay in sec
+    float interstitialTimer = 5; //delay in sec
 
     /// <summary>
     /// Ensures that only a single instance exists. 
@@ -55,9 +55,9 @@ public class ShowAdmob : MonoBehaviour
     }
 
     /// <summary>
-    /// Starts the intersial ad.
+    /// Starts the interstitial ad.
     /// </summary>
-    public void StartIntersialAd()
+    public void StartInterstitialAd()
     {
         // The banner is hidden before the interstitial covers the screen; the opening handler
         // clears hide again.
@@ -86,7 +86,7 @@ public class ShowAdmob : MonoBehaviour
         banner1.LoadAd(request);
         banner1.Hide();
 
-        //intersial
+        //interstitial
         this.CreateInterstitial();
 
         prev_showad = false;
@@ -103,7 +103,7 @@ public class ShowAdmob : MonoBehaviour
             interstitial.Destroy();
         }
 
-        interstitial = new InterstitialAd(INTERSITIAL_ID);
+        interstitial = new InterstitialAd(INTERSTITIAL_ID);
 
         // Called when an ad request has successfully loaded.
         interstitial.OnAdLoaded += Interstitial_OnAdLoaded;
@@ -117,12 +117,12 @@ public class ShowAdmob : MonoBehaviour
 
     private void Interstitial_OnAdLoaded(object sender, System.EventArgs e)
     {
-        IsInterstisialsAdReady = true;
+        IsInterstitialAdReady = true;
     }
 
     /// <summary>
     /// Check if the Banner is visible on screen. 
-    /// In case of Interstial banner should be hidden and visibl   e false as it will be covered by Ad Screen
+    /// In case of Interstitial banner should be hidden and visible false as it will be covered by Ad Screen
     /// </summary>
     /// <returns></returns>
     public bool isAdOnScreen()
@@ -138,8 +138,8 @@ public class ShowAdmob : MonoBehaviour
     /// <param name="e"></param>
     private void Interstitial_OnAdOpening(object sender, System.EventArgs e)
     {
-        IsInterstisialsAdReady = false;
-        IsInterstisialsOpened = true;
+        IsInterstitialAdReady = false;
+        IsInterstitialOpened = true;
 
         hide = false; //show banner again
                
@@ -153,12 +153,12 @@ public class ShowAdmob : MonoBehaviour
     {
         showad = !hide;
 
-        inttimer -= Time.deltaTime;
+        interstitialTimer -= Time.deltaTime;
         // The first reload comes after 5 seconds, then one every 15 seconds while none is ready;
         // opening an ad clears the ready flag, so a shown ad gets replaced.
-        if (!IsInterstisialsAdReady && inttimer <= 0)
+        if (!IsInterstitialAdReady && interstitialTimer <= 0)
         {
-            inttimer = 15f;
+            interstitialTimer = 15f;
             CreateInterstitial();
         }
 

@@ -5,7 +5,7 @@ public class UnityAd : MonoBehaviour
 {
     public static UnityAd instance;
 
-    GameObject adclosed;
+    GameObject adClosedReceiver;
 
     void Start()
     {
@@ -23,23 +23,23 @@ public class UnityAd : MonoBehaviour
         // The banner stays hidden while the rewarded video plays; the callback restores it and
         // sends VideoAdClosed with the result text.
         ShowAdmob.hide = true;
-        // adclosed holds one caller, so a second show before the first closes changes who gets the
+        // adClosedReceiver holds one caller, so a second show before the first closes changes who gets the
         // result.
-        adclosed = from;
+        adClosedReceiver = from;
         Advertisement.Show("rewardedVideo", new ShowOptions
         {
             resultCallback = result =>
             {
                 ShowAdmob.hide = false;
                 print(result);
-                if (adclosed != null) adclosed.SendMessage("VideoAdClosed", result.ToString());
+                if (adClosedReceiver != null) adClosedReceiver.SendMessage("VideoAdClosed", result.ToString());
             }
         });
     }
 
     public void ShowAdSimple(GameObject from = null)
     {
-        adclosed = from;
+        adClosedReceiver = from;
         Advertisement.Show("defaultZone", new ShowOptions
         {
             resultCallback = result =>
@@ -47,7 +47,7 @@ public class UnityAd : MonoBehaviour
                 ShowAdmob.hide = false;
                 print(result);
                 // Sends AdClosed with the result text and clears the banner hide flag.
-                if (adclosed != null) adclosed.SendMessage("AdClosed", result.ToString());
+                if (adClosedReceiver != null) adClosedReceiver.SendMessage("AdClosed", result.ToString());
             }
         });
     }

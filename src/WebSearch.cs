@@ -10,7 +10,7 @@ public class WebSearch : MonoBehaviour
     /// When true, downloaded thumbnails are kept so paging back reuses them instead of downloading
     /// again.
     /// </summary>
-    public static bool casheImages = false;
+    public static bool cacheImages = false;
 
     JsonObj _jsonObj;
 
@@ -33,7 +33,7 @@ public class WebSearch : MonoBehaviour
 
     public InputField inputText;
 
-    Coroutine LoadHighQualityImage;
+    Coroutine _highQualityImageRoutine;
 
     public GameObject nextB;
 
@@ -86,7 +86,7 @@ public class WebSearch : MonoBehaviour
         _linkCount = 0;
     }
 
-    int _tempCount;
+    int _pageEndCount;
 
    IEnumerator GetImagesFromWeb()
     {
@@ -130,8 +130,8 @@ public class WebSearch : MonoBehaviour
         {
             // Going back steps two pages from the count after the last page, landing at the start
             // of the previous page.
-            _linkCount = _tempCount - WebImages.Count * 2;
-            if (casheImages)
+            _linkCount = _pageEndCount - WebImages.Count * 2;
+            if (cacheImages)
             {
                 for (int i = _linkCount; i < WebImages.Count; i++)
                 {
@@ -156,12 +156,12 @@ public class WebSearch : MonoBehaviour
             {
                 previousB.SetActive(_linkCount > WebImages.Count);
                 nextB.SetActive(false);
-                _tempCount = _linkCount - i + WebImages.Count;
+                _pageEndCount = _linkCount - i + WebImages.Count;
                 WaitTextGameObject.SetActive(false);
                 yield break;
             }
 
-            if (casheImages && SavedSprites.Count > _linkCount)
+            if (cacheImages && SavedSprites.Count > _linkCount)
             {
                 WebImages[i].sprite = SavedSprites[_linkCount];
                 _linkCount += 1;
@@ -195,7 +195,7 @@ public class WebSearch : MonoBehaviour
                 WebImages[i].name = "img" + _linkCount.ToString();
                 // Appends only when this index isn't cached yet, so the list stays aligned with
                 // link indices.
-                if (casheImages && SavedSprites.Count <= _linkCount)
+                if (cacheImages && SavedSprites.Count <= _linkCount)
                 {
                     SavedSprites.Add(WebImages[i].sprite);
                 }
@@ -210,17 +210,17 @@ public class WebSearch : MonoBehaviour
         // Records where the page ended so a later "previous" can step back from it.
         if (_linkCount > WebImages.Count)
         {
-            _tempCount = _linkCount;
+            _pageEndCount = _linkCount;
             previousB.SetActive(true);
         }
     }
 
     public void SelectImage(int imgNumber)
     {
-        LoadHighQualityImage = StartCoroutine(LoadHiqhQualityImage(imgNumber));
+        _highQualityImageRoutine = StartCoroutine(LoadHighQualityImage(imgNumber));
     }
 
-    IEnumerator LoadHiqhQualityImage(int imgNumber)
+    IEnumerator LoadHighQualityImage(int imgNumber)
     {
         int choseLink = int.Parse(WebImages[imgNumber].name.Remove(0, 3));
 
@@ -238,12 +238,7 @@ public class WebSearch : MonoBehaviour
         Texture2D tex = imageRequest.texture;
         imageRequest.Dispose();
 
-        Sprite imgSprite = Sprite.Create(tex, new Rect(0, 0,tex.width, tex.height), Vector2.one * 0.5f);
-
-        ImagePreview.sprite = imgSprite;
-        float coefX = tex.width / canvasRect.sizeDelta.x;
-        float coefY = tex.height / canvasRect.sizeDelta.y;
-        float finalScale = (coefX >= coefY) ? coefX : coefY;
+        ImagePreview.sprite = Sprite.Create(tex, new Rect(0, 0,tex.width, tex.height), Vector2.one * 0.5f);
                 
         AccertButton.SetActive(true);
     }
@@ -259,7 +254,7 @@ public class WebSearch : MonoBehaviour
         {
             // Stops the pending full-size download so it can't reopen the preview after
             // cancelling.
-            StopCoroutine(LoadHighQualityImage);
+            StopCoroutine(_highQualityImageRoutine);
             PhotoLoader.Instance.Processing.SetActive(false);
             selectedImage.GetComponentsInChildren<Image>()[1].sprite = null;
             selectedImage.GetComponentsInChildren<Button>(true)[0].gameObject.SetActive(false);

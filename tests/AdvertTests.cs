@@ -22,9 +22,9 @@ public class AdvertTests : GameTest
         f.WatchAdsAdmob();
         Assert.Equal(1, AndroidAdMobController.Instance.InterstitialsShown);
         f.popup_internet.SetActive(true);
-        ShowAdmob.instance.StartIntersialAd();
+        ShowAdmob.instance.StartInterstitialAd();
         Run(0.1f);
-        Assert.False(f.popup_internet.activeSelf || ShowAdmob.instance.IsInterstisialsAdReady);
+        Assert.False(f.popup_internet.activeSelf || ShowAdmob.instance.IsInterstitialAdReady);
         Device.InternetReachable = false;
         f.WatchAds();
         Assert.True(f.popup_internet.activeSelf);
@@ -71,9 +71,9 @@ public class AdvertTests : GameTest
         Device.InternetReachable = true;
         Run(14.5f);
         Assert.Same(second, Field<InterstitialAd>(ad, "interstitial"));
-        Assert.False(ad.IsInterstisialsAdReady);
+        Assert.False(ad.IsInterstitialAdReady);
         Run(0.6f);
-        Assert.True(ad.IsInterstisialsAdReady);
+        Assert.True(ad.IsInterstitialAdReady);
         new GameObject("dup").AddComponent<ShowAdmob>();
         Run(0.1f);
         Assert.Single(Object.FindObjectsOfType<ShowAdmob>());

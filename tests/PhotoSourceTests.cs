@@ -234,7 +234,7 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         ws.SaveWordSearch();
         Assert.True(Host.RunUntil(() => !ws.WaitTextGameObject.activeSelf, 2));
         Device.InternetReachable = true;
-        WebSearch.casheImages = true;
+        WebSearch.cacheImages = true;
         ws.inputText.text = "cat dog";
         ws.SaveWordSearch();
         Assert.True(Host.RunUntil(() => ws.WebImages[6].enabled, 3));
@@ -243,7 +243,7 @@ public class PhotoSourceTests : GameTest, System.IDisposable
         Assert.True(Host.RunUntil(() => ws.previousB.activeSelf, 3));
         ws.LoadImagesB(false);
         Assert.True(Host.RunUntil(() => ws.WebImages[6].enabled, 3));
-        WebSearch.casheImages = false;
+        WebSearch.cacheImages = false;
         Assert.Same(first, ws.WebImages[0].sprite);
         Assert.True(ws.nextB.activeSelf);
     }
