@@ -36,19 +36,19 @@ public class DetectFaceCasscade : MonoBehaviour
 
         Utils.texture2DToMat(_imgTexture, imgMat);
 
-        var casscade = new CascadeClassifier(
+        var cascade = new CascadeClassifier(
             Utils.getFilePath("haarcascade_frontalface_alt.xml"));
 
-        var faces = new Mat();
-        Imgproc.cvtColor(imgMat, faces, Imgproc.COLOR_RGBA2GRAY);
-        Imgproc.equalizeHist(faces, faces);
-        var filteredRect = new MatOfRect();
+        var gray = new Mat();
+        Imgproc.cvtColor(imgMat, gray, Imgproc.COLOR_RGBA2GRAY);
+        Imgproc.equalizeHist(gray, gray);
+        var faceRects = new MatOfRect();
         // Detection uses scale step 1.01, 2 neighbours and flag 6, with a minimum face size of 15%
         // of the image width on both sides. Only the first rectangle found is used.
-        if (casscade != null)
-            casscade.detectMultiScale(faces, filteredRect, 1.0099999904632568, 2, 6,
-                new Size(faces.cols() * .15, faces.cols() * .15), new Size());
-        _rects = filteredRect.toArray();
+        if (cascade != null)
+            cascade.detectMultiScale(gray, faceRects, 1.01f, 2, 6,
+                new Size(gray.cols() * .15, gray.cols() * .15), new Size());
+        _rects = faceRects.toArray();
         // If no face is found, the popup is shown and the texture is left unchanged.
         if (_rects.Length < 1)
         {
@@ -73,8 +73,7 @@ public class DetectFaceCasscade : MonoBehaviour
         var xCoef = _croppedTexture.width / canvasRect.sizeDelta.x;
         var yCoef = _croppedTexture.height / canvasRect.sizeDelta.y;
 
-        var finalCoef = xCoef >= yCoef ? xCoef : yCoef;
-        finalScale2 = finalCoef;
+        finalScale2 = xCoef >= yCoef ? xCoef : yCoef;
         img.SetNativeSize();
         img.rectTransform.sizeDelta /= finalScale2;
     }

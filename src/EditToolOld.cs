@@ -25,7 +25,7 @@ public class EditToolOld : MonoBehaviour
     public static EditToolOld Instance;
     Texture2D _editTexture;
     Vector2 _halfImageSize;
-    bool _isCroped;
+    bool _isCropped;
     int _rotateDirection;
     public GameObject BackShareButton;
     public Text DebugText;
@@ -99,11 +99,11 @@ public class EditToolOld : MonoBehaviour
      
         // The corner handles start on the image's own corners: 0 top-left, 1 top-right, 2
         // bottom-left, 3 bottom-right. UpdateMask reads them in that order.
-        var _rect = editImage.GetComponent<RectTransform>();
-        Points[0].localPosition = new Vector2(_rect.rect.xMin, _rect.rect.yMax);
-        Points[1].localPosition = new Vector2(_rect.rect.xMax, _rect.rect.yMax);
-        Points[2].localPosition = new Vector2(_rect.rect.xMin, _rect.rect.yMin);
-        Points[3].localPosition = new Vector2(_rect.rect.xMax, _rect.rect.yMin);
+        var imageRect = editImage.GetComponent<RectTransform>();
+        Points[0].localPosition = new Vector2(imageRect.rect.xMin, imageRect.rect.yMax);
+        Points[1].localPosition = new Vector2(imageRect.rect.xMax, imageRect.rect.yMax);
+        Points[2].localPosition = new Vector2(imageRect.rect.xMin, imageRect.rect.yMin);
+        Points[3].localPosition = new Vector2(imageRect.rect.xMax, imageRect.rect.yMin);
         UpdateMask();
     }
 
@@ -118,7 +118,7 @@ public class EditToolOld : MonoBehaviour
 
     public void ActivateEditElements()
     {
-        if (!_isCroped)
+        if (!_isCropped)
             maskRect.gameObject.SetActive(!maskRect.gameObject.activeInHierarchy);
 
         // 1 means the panel opens and 0 means it closes. The same value is the target Y scale for
@@ -127,7 +127,7 @@ public class EditToolOld : MonoBehaviour
         if (setActive == 1)
         {
             editElementsRect.gameObject.SetActive(true);
-            if (!_isCroped)
+            if (!_isCropped)
                 editImage.color = _colorBG;
         }
         else
@@ -159,7 +159,7 @@ public class EditToolOld : MonoBehaviour
         // Start is called again to reload the source texture and rebuild the sprite, sizes and
         // handles before the crop state is reset.
         Start();
-        _isCroped = false;
+        _isCropped = false;
         editElementsRect.GetChild(0).gameObject.SetActive(false);
         editElementsRect.GetChild(3).gameObject.SetActive(true);
         maskRect.localPosition = Vector3.zero;
@@ -181,11 +181,11 @@ public class EditToolOld : MonoBehaviour
         }
 
         loadingText.SetActive(true);
-        var ori = RotateTexture(rotImage.sprite.texture, _rotateDirection);
+        var rotated = RotateTexture(rotImage.sprite.texture, _rotateDirection);
 
-        rotImage.sprite = Sprite.Create(ori, new Rect(0, 0, ori.width, ori.height), Vector2.one / 2);
+        rotImage.sprite = Sprite.Create(rotated, new Rect(0, 0, rotated.width, rotated.height), Vector2.one / 2);
 
-        var scaleCoef = CalculateScaleCoef(ori);
+        var scaleCoef = CalculateScaleCoef(rotated);
         rotImage.rectTransform.sizeDelta = rotImage.sprite.textureRect.size / scaleCoef;
 
         // Index 2 of the child Images and RectTransforms relies on the hierarchy order under
@@ -201,7 +201,7 @@ public class EditToolOld : MonoBehaviour
         rectsizes[1].localPosition = Vector3.zero;
 
         _halfImageSize = rotImage.rectTransform.sizeDelta / 2;
-        _editTexture = ori;
+        _editTexture = rotated;
         // The crop mask is recomputed against the rotated size, since width and height have
         // swapped.
         _editTexture.Apply();
@@ -220,8 +220,7 @@ public class EditToolOld : MonoBehaviour
         var xCoef = tex.width / (canvasRect.sizeDelta.x - (IsShare ? 150 : 50));
         var yCoef = tex.height / (canvasRect.sizeDelta.y - (IsShare ? 150 : 50));
 
-        var finalCoef = xCoef >= yCoef ? xCoef : yCoef;
-        return finalCoef;
+        return xCoef >= yCoef ? xCoef : yCoef;
     }
 
     public void CutImage()
@@ -244,10 +243,10 @@ public class EditToolOld : MonoBehaviour
         // wide at x=50, coefficient 2 gives (300-100+50)*2 = 500.
         var posx = Mathf.FloorToInt((Mathf.CeilToInt(_halfImageSize.x) -
                                      Mathf.FloorToInt(maskRect.sizeDelta.x / 2) +
-                                     +Mathf.CeilToInt(maskRect.localPosition.x)) * scaleCoef);
+                                     Mathf.CeilToInt(maskRect.localPosition.x)) * scaleCoef);
         var posy = Mathf.FloorToInt((Mathf.CeilToInt(_halfImageSize.y) -
                                      Mathf.FloorToInt(maskRect.sizeDelta.y / 2) +
-                                     +Mathf.CeilToInt(maskRect.localPosition.y)) * scaleCoef);
+                                     Mathf.CeilToInt(maskRect.localPosition.y)) * scaleCoef);
         // Width is limited to what remains right of the clamped start so GetPixels stays inside
         // the texture. A negative posx is clamped to 0 for the start only, so the crop shifts
         // rather than shrinks.
@@ -255,10 +254,10 @@ public class EditToolOld : MonoBehaviour
             _editTexture.width - Mathf.Clamp(posx, 0, int.MaxValue));
         var finalImgHeight = Mathf.Clamp(imgheight, 0,
             _editTexture.height - Mathf.Clamp(posy, 0, int.MaxValue));
-        var croppedTextureC = _editTexture.GetPixels(Mathf.Clamp(posx, 0, int.MaxValue),
+        var croppedPixels = _editTexture.GetPixels(Mathf.Clamp(posx, 0, int.MaxValue),
             Mathf.Clamp(posy, 0, int.MaxValue), finalImgWidth, finalImgHeight);
         var croppedTexture = new Texture2D(finalImgWidth, finalImgHeight);
-        croppedTexture.SetPixels(0, 0, finalImgWidth, finalImgHeight, croppedTextureC);
+        croppedTexture.SetPixels(0, 0, finalImgWidth, finalImgHeight, croppedPixels);
         croppedTexture.Apply();
         editImage.sprite = Sprite.Create(croppedTexture, new Rect(0, 0, croppedTexture.width, croppedTexture.height),
             Vector2.one / .5f);
@@ -267,7 +266,7 @@ public class EditToolOld : MonoBehaviour
         editImage.SetNativeSize();
         editImage.rectTransform.sizeDelta /= CalculateScaleCoef(editImage.sprite.texture);
         maskRect.gameObject.SetActive(false);
-        _isCroped = true;
+        _isCropped = true;
     }
     void ScaleImage(RectTransform scaleObjRect)
     {
@@ -298,13 +297,13 @@ public class EditToolOld : MonoBehaviour
     void MoveImage(RectTransform moverRect)
     {
         var targetPosition = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position) / canvasRect.localScale.x;
-        Vector2 halfMoverScale = moverRect.sizeDelta / 2;
-        var xLeft = -_halfImageSize.x + halfMoverScale.x;
-        var xRight = _halfImageSize.x - halfMoverScale.x;
-        var yUp = -_halfImageSize.y + halfMoverScale.y;
-        var yDown = _halfImageSize.y - halfMoverScale.y;
+        Vector2 halfMoverSize = moverRect.sizeDelta / 2;
+        var xLeft = -_halfImageSize.x + halfMoverSize.x;
+        var xRight = _halfImageSize.x - halfMoverSize.x;
+        var yBottom = -_halfImageSize.y + halfMoverSize.y;
+        var yTop = _halfImageSize.y - halfMoverSize.y;
         var clampTargetPosition = new Vector2(Mathf.Clamp(targetPosition.x, xLeft, xRight),
-            Mathf.Clamp(targetPosition.y, yUp, yDown));
+            Mathf.Clamp(targetPosition.y, yBottom, yTop));
         moverRect.localPosition =
             Vector2.Lerp(moverRect.localPosition, clampTargetPosition, .2f);
         // The child moves opposite to its parent so the image under the mask stays in place while
@@ -438,11 +437,11 @@ public class EditToolOld : MonoBehaviour
     public void DragPoint(RectTransform moverRect)
     {
         var targetPosition = Camera.main.ScreenToWorldPoint(Input.GetTouch(0).position) / canvasRect.localScale.x;
-        var ei = editImage.GetComponent<RectTransform>().rect;
+        var imageRect = editImage.GetComponent<RectTransform>().rect;
 
-        var distance2 = new Vector2(Mathf.Clamp(targetPosition.x, ei.xMin, ei.xMax),
-            Mathf.Clamp(targetPosition.y, ei.yMin, ei.yMax));
-        moverRect.localPosition = distance2;
+        var clampedPosition = new Vector2(Mathf.Clamp(targetPosition.x, imageRect.xMin, imageRect.xMax),
+            Mathf.Clamp(targetPosition.y, imageRect.yMin, imageRect.yMax));
+        moverRect.localPosition = clampedPosition;
 
         // The handle names "1" to "4" map to Points[0] to Points[3]. Each case pulls the two
         // neighbouring corners onto the dragged corner's row and column so the frame stays a

@@ -196,14 +196,14 @@ public class ImageLoader : MonoBehaviour {
     /// </summary>
     void SetupLocalNotifs()
     {
-        var lastDtTicks = System.DateTime.MinValue;
+        var lastNotifTime = System.DateTime.MinValue;
         var lastDtString = PlayerPrefs.GetString("lastNotifDtTicks");
         if (!string.IsNullOrEmpty(lastDtString))
-            System.DateTime.TryParse(lastDtString, out lastDtTicks);
+            System.DateTime.TryParse(lastDtString, out lastNotifTime);
         var Now = System.DateTime.Now;
         // A stored time that is in the future gives zero or negative hours, so nothing is
         // rescheduled until that time has passed.
-        var diffHours = (int)Now.Subtract(lastDtTicks).TotalHours;
+        var diffHours = (int)Now.Subtract(lastNotifTime).TotalHours;
         if (diffHours <= 0) return;
 
         var dt = new System.DateTime(Now.Year, Now.Month, Now.Day,
@@ -373,10 +373,8 @@ public class ImageLoader : MonoBehaviour {
         Debug.Log("Start image tracking");
 
         CascadeClassifier cascade = null;
-        FaceTrackerParams faceTrackerParams = null;
-        FaceTracker faceTracker = null;
-        faceTracker = new FaceTracker(OpenCVForUnity.Utils.getFilePath("tracker_model.json"));
-        faceTrackerParams = new FaceTrackerParams(false, 20, 0.001);
+        FaceTracker faceTracker = new FaceTracker(OpenCVForUnity.Utils.getFilePath("tracker_model.json"));
+        FaceTrackerParams faceTrackerParams = new FaceTrackerParams(false, 20, 0.001);
 
         Mat imgMat = new Mat(height, width, CvType.CV_8UC3);
         Utils.texture2DToMat(texture, imgMat);
@@ -385,7 +383,7 @@ public class ImageLoader : MonoBehaviour {
         if (cascade.empty()) Debug.LogError("cascade file is not loaded." +
                 "Please copy from “FaceTrackerSample/StreamingAssets/” to “Assets/StreamingAssets/” folder. ");
 
-        Mat gray = new Mat(height, width, 0);
+        Mat gray = new Mat(height, width, CvType.CV_8UC1);
         Imgproc.cvtColor(imgMat, gray, Imgproc.COLOR_RGB2GRAY);
         MatOfRect faces = new MatOfRect();
         Imgproc.equalizeHist(gray, gray);
@@ -396,15 +394,14 @@ public class ImageLoader : MonoBehaviour {
         cascade.detectMultiScale(gray, faces, 1.01f, 2, 0 | 6, new OpenCVForUnity.Size(gray.cols() * 0.15, gray.cols() * 0.15), new OpenCVForUnity.Size());
         Debug.Log("faces " + faces.dump());
 
-        int fr = faces.rows();
         if (faces.rows() > 0)
         {
             faceTracker.reset();
-            OpenCVForUnity.Rect[] rr = faces.toArray();
-            OpenCVForUnity.Rect r = rr[0];
+            OpenCVForUnity.Rect[] faceRects = faces.toArray();
+            OpenCVForUnity.Rect r = faceRects[0];
             // The box is made 10% taller so the chin falls inside the tracker's start region; it
             // is then clamped to the image.
-            r.height = r.height + (int)((float)r.height * 0.1f);
+            r.height = r.height + (int)(r.height * 0.1f);
             if (r.x < 0) r.x = 0;
             if (r.y < 0) r.y = 0;
             if (r.width > gray.width()) r.width = gray.width();
@@ -428,11 +425,11 @@ public class ImageLoader : MonoBehaviour {
             {
                 // Steps 1–2 place the eyes from tracker points; steps 3–4 place the ears at fixed
                 // world offsets from the eye markers.
-                int p=1;
+                int step=1;
                 int px = 0, py = 0;
-                while (p <= 4)
+                while (step <= 4)
                 {
-                    if (p == 1)
+                    if (step == 1)
                     {
                         px = (int)points[31].x;
                         // Image rows count from the top while UVs count from the bottom, so y is
@@ -442,7 +439,7 @@ public class ImageLoader : MonoBehaviour {
                         leye.y = (float)py / (float)height;
                         marker_left_eye.transform.position = ConvertUVToWorld(leye);
                     }
-                    else if (p == 2)
+                    else if (step == 2)
                     {
                         px = (int)points[36].x;
                         py = height - (int)points[36].y;
@@ -452,14 +449,14 @@ public class ImageLoader : MonoBehaviour {
 
 
                     }
-                    else if (p==3)
+                    else if (step==3)
                     {
                         Vector3 newEarPos = marker_left_eye.transform.position;
                         newEarPos.x -= 1.0f;
                         newEarPos.y -= 0.7f;
                         marker_left_ear.transform.position = newEarPos;
                     }
-                    else if (p==4)
+                    else if (step==4)
                     {
                         Vector3 newEarPos = marker_right_eye.transform.position;
                         newEarPos.x += 1.0f;
@@ -467,7 +464,7 @@ public class ImageLoader : MonoBehaviour {
                         marker_right_ear.transform.position = newEarPos;
                     }
 
-                    p++;
+                    step++;
                 }
                 {
                     // Tracker point used as the mouth position.
@@ -620,9 +617,9 @@ public class ImageLoader : MonoBehaviour {
         Debug.Log("IsExists? : " + path);
         if (File.Exists(path))
         {
-            byte[] jpg = System.IO.File.ReadAllBytes(path);
+            byte[] fileBytes = System.IO.File.ReadAllBytes(path);
             Texture2D tex = new Texture2D(2, 2);
-             tex.LoadImage(jpg);
+             tex.LoadImage(fileBytes);
             
             float sx = tex.width;
             float sy = tex.height;
@@ -632,22 +629,22 @@ public class ImageLoader : MonoBehaviour {
 
             float ax = 0;
             float ay = 0;
-            float a0 = sx / sy;
+            float imageAspect = sx / sy;
 
-            float maxaspect = 3f / 4f;
+            float targetAspect = 3f / 4f;
 
-            // Crops to a 3:4 thumbnail centred in the image; e.g. 400x400 (a0 = 1) keeps 300x400
-            // with ax = 50.
-            if (a0 < maxaspect)
+            // Crops to a 3:4 thumbnail centred in the image; e.g. 400x400 (imageAspect = 1) keeps
+            // 300x400 with ax = 50.
+            if (imageAspect < targetAspect)
             {
-                sy = sy / maxaspect;
-                sy *= a0;
+                sy = sy / targetAspect;
+                sy *= imageAspect;
                 ay = (tex.height - sy) / 2f;
             }
             else
             {
-                sx = sx * maxaspect;
-                sx /= a0;
+                sx = sx * targetAspect;
+                sx /= imageAspect;
                 ax = (tex.width - sx) / 2f;
             }
 			return Sprite.Create(tex, new UnityEngine.Rect(ax, ay, sx, sy), new Vector2(0, 0), 100.0f);
@@ -679,13 +676,13 @@ public class ImageLoader : MonoBehaviour {
 
         yield return new WaitForSeconds(0.1f);
 
-        byte[] jpg = System.IO.File.ReadAllBytes(file);
+        byte[] fileBytes = System.IO.File.ReadAllBytes(file);
         // Created as linear, non-mipmapped ARGB32; LoadImage then resizes it to the file's
         // dimensions.
         Texture2D tex = new Texture2D(1, 1, TextureFormat.ARGB32, false, true);
 
         yield return new WaitForSeconds(0.1f);
-        tex.LoadImage(jpg);
+        tex.LoadImage(fileBytes);
         yield return new WaitForSeconds(0.1f);
 
         StartCoroutine(SetupTexture(tex, true));
@@ -716,8 +713,8 @@ public class ImageLoader : MonoBehaviour {
                 float lip_dist = (Vector2.Distance(leye, mouth) + Vector2.Distance(reye, mouth)) / 2;
                 // Perpendicular height from the eye line to the mouth, assuming the mouth lies on
                 // the eyes' perpendicular bisector.
-                float lip_dist2 = Mathf.Sqrt(lip_dist * lip_dist - ((leye_dist / 2) * (leye_dist / 2)));
-                scale.y = (lip_dist2 / face_mouthHeight_ary) / aspect.y;
+                float mouth_height = Mathf.Sqrt(lip_dist * lip_dist - ((leye_dist / 2) * (leye_dist / 2)));
+                scale.y = (mouth_height / face_mouthHeight_ary) / aspect.y;
 
                 GameObject[] gs = GameObject.FindGameObjectsWithTag("Player");
                 foreach (var g in gs)
@@ -822,9 +819,9 @@ public class ImageLoader : MonoBehaviour {
     /// the eyes. Corrections are applied gradually over time; the view bounds scale with zoom and
     /// do not apply to ears.
     /// </summary>
-    Vector3 LimitMarkerPositions(Vector3 p, GameObject cm)
+    Vector3 LimitMarkerPositions(Vector3 p, GameObject marker)
     {
-        if (cm == marker_left_eye)
+        if (marker == marker_left_eye)
         {
             // 0.1 × globalscale is the minimum eye gap, so it grows as the view zooms out.
             if (p.x + 0.1f * globalscale > marker_right_eye.transform.position.x)
@@ -833,7 +830,7 @@ public class ImageLoader : MonoBehaviour {
             }
         }
 
-        if (cm == marker_right_eye)
+        if (marker == marker_right_eye)
         {
             if (p.x - 0.1f * globalscale < marker_left_eye.transform.position.x)
             {
@@ -841,21 +838,21 @@ public class ImageLoader : MonoBehaviour {
             }
         }
 
-        if (cm == marker_left_eye)
+        if (marker == marker_left_eye)
         {
             if (p.y - 0.15f * globalscale < marker_mouth.transform.position.y)
             {
                 p.y += (marker_mouth.transform.position.y - (p.y - 0.15f * globalscale)) * Time.deltaTime * 5f;
             }
         }
-        if (cm == marker_right_eye)
+        if (marker == marker_right_eye)
         {
             if (p.y - 0.15f * globalscale < marker_mouth.transform.position.y)
             {
                 p.y += (marker_mouth.transform.position.y - (p.y - 0.15f * globalscale)) * Time.deltaTime * 5f;
             }
         }
-        if (cm == marker_mouth)
+        if (marker == marker_mouth)
         {
             if (p.y + 0.15f * globalscale > marker_left_eye.transform.position.y || p.y + 0.15f * globalscale > marker_right_eye.transform.position.y)
             {
@@ -863,21 +860,21 @@ public class ImageLoader : MonoBehaviour {
             }
         }
 
-        if (cm == marker_left_ear)
+        if (marker == marker_left_ear)
         {
             if (p.x + 0.025f *globalscale > marker_left_eye.transform.position.x)
             {
                 p.x -= 0.025f *globalscale * Time.deltaTime *5f;
             }
         }
-        if (cm == marker_left_ear)
+        if (marker == marker_left_ear)
         {
             if (p.y + 0.005f *globalscale > marker_left_eye.transform.position.y)
             {
                 p.y -= 0.005f *globalscale * Time.deltaTime *5f;
             }
         }
-        if (cm == marker_left_ear)
+        if (marker == marker_left_ear)
         {
             if (p.y - 0.005f *globalscale < marker_mouth.transform.position.y)
             {
@@ -886,21 +883,21 @@ public class ImageLoader : MonoBehaviour {
         }
 
 
-        if (cm == marker_right_ear)
+        if (marker == marker_right_ear)
         {
             if (p.x - 0.025f * globalscale < marker_right_eye.transform.position.x)
             {
                 p.x += 0.025f * globalscale * Time.deltaTime * 5f;
             }
         }
-        if (cm == marker_right_ear)
+        if (marker == marker_right_ear)
         {
             if (p.y + 0.005f * globalscale > marker_right_eye.transform.position.y)
             {
                 p.y -= 0.005f * globalscale * Time.deltaTime * 5f;
             }
         }
-        if (cm == marker_right_ear)
+        if (marker == marker_right_ear)
         {
             if (p.y - 0.005f * globalscale < marker_mouth.transform.position.y)
             {
@@ -908,15 +905,15 @@ public class ImageLoader : MonoBehaviour {
             }
         }
 
-        if (cm == marker_right_ear || cm == marker_left_ear) return p;
+        if (marker == marker_right_ear || marker == marker_left_ear) return p;
 
-        if (cm.transform.position.x < -2.5f / def_max_globalscale * globalscale)
+        if (marker.transform.position.x < -2.5f / def_max_globalscale * globalscale)
             p.x = -2.5f / def_max_globalscale * globalscale + 0.01f;
-        if (cm.transform.position.x > 2.5f / def_max_globalscale * globalscale)
+        if (marker.transform.position.x > 2.5f / def_max_globalscale * globalscale)
             p.x = 2.5f / def_max_globalscale * globalscale - 0.01f;
-		if (cm.transform.position.y > 5.6f  / def_max_globalscale * globalscale)
+		if (marker.transform.position.y > 5.6f  / def_max_globalscale * globalscale)
 			p.y = 5.6f / def_max_globalscale * globalscale - 0.01f;
-        if (cm.transform.position.y < -1.5f / def_max_globalscale * globalscale)
+        if (marker.transform.position.y < -1.5f / def_max_globalscale * globalscale)
             p.y = -1.5f / def_max_globalscale * globalscale + 0.01f;
 
         return p;
@@ -980,7 +977,7 @@ public class ImageLoader : MonoBehaviour {
                     // only when strictly closer.
                     if (Control.touch_press && Control.touching == gameObject)
                     {
-                        float cd = constant_raidus_standard_limit * globalscale;
+                        float closestDist = constant_radius_standard_limit * globalscale;
                         Vector3 p = Control.touching_pos;
                         p.z = 0;
                         float d1 = Vector3.Distance(p, marker_left_eye.transform.position);
@@ -988,11 +985,11 @@ public class ImageLoader : MonoBehaviour {
                         float d3 = Vector3.Distance(p, marker_left_ear.transform.position);
                         float d4 = Vector3.Distance(p, marker_right_ear.transform.position);
                         float d5 = Vector3.Distance(p, marker_mouth.transform.position);
-                        if (d1 < cd){ cd = d1; Control.touching = marker_left_eye; }
-                        if (d2 < cd){ cd = d2; Control.touching = marker_right_eye; }
-                        if (d5 < cd) { cd = d5; Control.touching = marker_mouth; }
-                        if (d3 < cd) { cd = d3; Control.touching = marker_left_ear; }
-                        if (d4 < cd) { cd = d4; Control.touching = marker_right_ear; }
+                        if (d1 < closestDist){ closestDist = d1; Control.touching = marker_left_eye; }
+                        if (d2 < closestDist){ closestDist = d2; Control.touching = marker_right_eye; }
+                        if (d5 < closestDist) { closestDist = d5; Control.touching = marker_mouth; }
+                        if (d3 < closestDist) { closestDist = d3; Control.touching = marker_left_ear; }
+                        if (d4 < closestDist) { closestDist = d4; Control.touching = marker_right_ear; }
                         if (Control.touching == marker_left_eye || Control.touching == marker_left_ear ||
                             Control.touching == marker_right_eye || Control.touching == marker_right_ear ||
                             Control.touching == marker_mouth)
@@ -1005,7 +1002,7 @@ public class ImageLoader : MonoBehaviour {
                         {
                             // Dragging the photo itself pans it through offset, measured in
                             // texture units.
-                            touch_prev = (Vector3)Camera.main.ScreenToWorldPoint(Control.touch) - touch_prev;
+                            touch_prev = Camera.main.ScreenToWorldPoint(Control.touch) - touch_prev;
                             if (current_move == gameObject && Control.touch_on) {
                                 offset.x += touch_prev.x / transform.localScale.x;
                                 offset.y += touch_prev.y / transform.localScale.y;
@@ -1021,7 +1018,7 @@ public class ImageLoader : MonoBehaviour {
                         }
                         else
                         {
-							touch_prev = (Vector3)Control.GUICam.ScreenToWorldPoint(Control.touch) - touch_prev;
+							touch_prev = Control.GUICam.ScreenToWorldPoint(Control.touch) - touch_prev;
 							Vector3 p = current_move.transform.position;
                             p.x += touch_prev.x;
                             p.y += touch_prev.y;
@@ -1047,9 +1044,8 @@ public class ImageLoader : MonoBehaviour {
 
         // The eye-line angle sets the rotation for the markers and, through MtxUpdateFace, the
         // head.
-        float rot = Mathf.Atan2(marker_right_eye.transform.position.y - marker_left_eye.transform.position.y,
+        rotation = Mathf.Atan2(marker_right_eye.transform.position.y - marker_left_eye.transform.position.y,
             marker_right_eye.transform.position.x - marker_left_eye.transform.position.x) * Mathf.Rad2Deg;
-        rotation = rot;
         marker_left_eye.transform.localRotation = Quaternion.Euler(0, 0, rotation);
         marker_left_ear.transform.localRotation = Quaternion.Euler(0, 0, rotation);
         marker_right_eye.transform.localRotation = Quaternion.Euler(0, 0, rotation);
@@ -1097,7 +1093,7 @@ public class ImageLoader : MonoBehaviour {
     const float constant_eye_mouth_distance = 0.657f;
     const float face_leyedistance_ary = 0.17193122f;
     const float face_mouthHeight_ary = 0.1635514f;
-    const float constant_raidus_standard_limit = 0.11666667f;
+    const float constant_radius_standard_limit = 0.11666667f;
 
     public void OnLevelWasLoaded(int level)
     {

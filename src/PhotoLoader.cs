@@ -83,11 +83,11 @@ public class PhotoLoader : MonoBehaviour
         // These yields let the Processing overlay draw before the blocking read and decode.
         yield return new WaitForSeconds(0.1f);
 
-        byte[] jpg = File.ReadAllBytes(file);
+        byte[] fileBytes = File.ReadAllBytes(file);
         // LoadImage resizes the texture to the decoded image, so 1x1 is only a placeholder.
         Texture2D tex = new Texture2D(1, 1, TextureFormat.ARGB32, false, true);
         yield return new WaitForSeconds(0.1f);
-        tex.LoadImage(jpg);
+        tex.LoadImage(fileBytes);
         yield return new WaitForSeconds(0.1f);
 
         SetImage(tex);
@@ -100,9 +100,9 @@ public class PhotoLoader : MonoBehaviour
         Debug.Log("IsExists? : " + file);
         if (File.Exists(file))
         {
-            byte[] jpg = File.ReadAllBytes(file);
+            byte[] fileBytes = File.ReadAllBytes(file);
             Texture2D tex = new Texture2D(2, 2);
-            tex.LoadImage(jpg);
+            tex.LoadImage(fileBytes);
 
             float tw = tex.width;
             float th = tex.height;

@@ -125,7 +125,7 @@ public class ResizeTexture : MonoBehaviour
                 }
 
                 //*** Average Color
-                aColor[i] = oColorTemp/(float)xGridCount;
+                aColor[i] = oColorTemp/xGridCount;
             }
 
         }
