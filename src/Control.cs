@@ -201,9 +201,9 @@ public class Control : MonoBehaviour {
 		if (static_sfx_click != null) {
 			Camera mainCam = Camera.main;
 			if (mainCam != null) {
-				AudioSource cam = mainCam.GetComponent<AudioSource>();
-				if (cam != null) {
-					cam.PlayOneShot(static_sfx_click);
+				AudioSource source = mainCam.GetComponent<AudioSource>();
+				if (source != null) {
+					source.PlayOneShot(static_sfx_click);
 				}
 			}
 		}
@@ -225,7 +225,7 @@ public class Control : MonoBehaviour {
 	void Update () {
 		// The previous frame's touch_on is kept so press and release edges can be found after the
 		// reset below.
-		bool memo = touch_on;
+		bool wasTouchOn = touch_on;
 
 		// Reset touchscreen look up
 		touch_on = false;
@@ -261,7 +261,7 @@ public class Control : MonoBehaviour {
 		touchUpdate ();
 
 		// Compare touch on status
-		if (memo != touch_on) {
+		if (wasTouchOn != touch_on) {
 			if (touch_on)
 				touch_press = true;
 			else

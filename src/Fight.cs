@@ -608,14 +608,14 @@ public class Fight : MonoBehaviour
         GameObject hitPart = null;
         // hitmask cycles the striking limb in a fixed 8-step order. randomhits keeps growing, and
         // the modulo keeps the index inside 0..7.
-        int randmask = hitmask[(randomhits++) % hitmask.Length];
-        if (randmask == 0)
+        int limb = hitmask[(randomhits++) % hitmask.Length];
+        if (limb == 0)
             hitPart = left_leg;
-        if (randmask == 1)
+        if (limb == 1)
             hitPart = right_leg;
-        if (randmask == 2)
+        if (limb == 2)
             hitPart = left_fist;
-        if (randmask == 3)
+        if (limb == 3)
             hitPart = right_fist;
         hitPart.GetComponent<Animation>().CrossFade(strikes[Random.Range(0, strikes.Length)].name, .1f);
 
@@ -634,7 +634,7 @@ public class Fight : MonoBehaviour
 
         AudioClip sfx = null;
 
-        bool bhit = ha.Hit(5);
+        bool hitLanded = ha.Hit(5);
         int sfxidx = 5;
 
         if (state == STATE.START || freehitcnt > 0)
@@ -651,7 +651,7 @@ public class Fight : MonoBehaviour
         {
             sfxidx = 5;
         }
-        if (bhit)
+        if (hitLanded)
         {
             FindObjectOfType<ExtrasPanel>().TapHereText.SetActive(false);
             FindObjectOfType<ExtrasPanel>().IsShowTapHere = true;
@@ -1435,18 +1435,18 @@ public class Fight : MonoBehaviour
     /// </summary>
     private string GetVideoFilePath()
     {
-        string appPath = string.Empty;
+        string sessionsDir = string.Empty;
         string[] dirs = Directory.GetDirectories(Application.persistentDataPath.Replace("files", "cache"));
         foreach (string dir in dirs)
         {
             if (dir.ToLower().Contains("sessions"))
             {
-                appPath = dir;
+                sessionsDir = dir;
                 break;
             }
         }
 
-        dirs = Directory.GetDirectories(appPath);
+        dirs = Directory.GetDirectories(sessionsDir);
         if (dirs != null && dirs.Length > 0)
         {
             dirs = Directory.GetFiles(dirs[0], "*.mp4");
@@ -1463,14 +1463,13 @@ public class Fight : MonoBehaviour
 
     private string GetiOSEveryplayPath(string searchPath)
     {
-        string result = string.Empty;
-        string[] dirs = Directory.GetFiles(searchPath, "*.mp4", SearchOption.AllDirectories);
+        string[] files = Directory.GetFiles(searchPath, "*.mp4", SearchOption.AllDirectories);
 
         //Linq ограничен в платформе iOS. Для того чтобы могла работать сортировка останавливаемся на расширении функции List
-        List<string> dirsList = dirs.ToList<string>();
+        List<string> fileList = files.ToList<string>();
 
         // Sorts oldest first by last write time; null entries go to the end.
-        dirsList.Sort(
+        fileList.Sort(
             (first, second) =>
             {
                 if (first != null && second != null)
@@ -1486,7 +1485,7 @@ public class Fight : MonoBehaviour
             }
             );
 
-        foreach (string file in dirsList)
+        foreach (string file in fileList)
         {
             if (file.ToLower().Contains("screen"))
             {
@@ -1494,7 +1493,7 @@ public class Fight : MonoBehaviour
             }
         }
 
-        return result;
+        return string.Empty;
     }
 
     public void ReplayRecordedVideo()
@@ -1525,28 +1524,28 @@ public class Fight : MonoBehaviour
         {
             return;
         }
-        System.DateTime dtTemp = System.DateTime.Now;
+        System.DateTime now = System.DateTime.Now;
         // The gallery folder is the path before the "Android" segment. For example,
         // /storage/emulated/0/Android/data/… gives /storage/emulated/0/LiveMusicFace.
-        string[] ppath = filePath.Split('/');
+        string[] pathParts = filePath.Split('/');
         string outputDirPath = "/";
-        for (int i = 0; i < ppath.Length; i++)
+        for (int i = 0; i < pathParts.Length; i++)
         {
-            if (string.IsNullOrEmpty(ppath[i]))
+            if (string.IsNullOrEmpty(pathParts[i]))
             {
                 continue;
             }
-            if ("android".Equals(ppath[i].ToLower()))
+            if ("android".Equals(pathParts[i].ToLower()))
             {
                 break;
             }
-            outputDirPath = outputDirPath + ppath[i] + "/";
+            outputDirPath = outputDirPath + pathParts[i] + "/";
         }
         outputDirPath = outputDirPath + "LiveMusicFace";
         // The name is built from day-of-year, hour, minute and second, and the copy overwrites, so
         // two saves within the same second keep only the later one.
-        string outputFilePath = outputDirPath + "/liveMusicFace_" + dtTemp.DayOfYear + "_" + dtTemp.Hour + "_" + dtTemp.Minute + "_" + dtTemp.Second + ".mp4";
-        bool returnValRes = false;
+        string outputFilePath = outputDirPath + "/liveMusicFace_" + now.DayOfYear + "_" + now.Hour + "_" + now.Minute + "_" + now.Second + ".mp4";
+        bool createDirFailed = false;
 
         try
         {
@@ -1565,10 +1564,10 @@ public class Fight : MonoBehaviour
         catch (System.Exception ex)
         {
             Debug.Log("!! EXCEPTION = " + ex.Message);
-            returnValRes = true;
+            createDirFailed = true;
         }
 
-        if (!returnValRes)
+        if (!createDirFailed)
         {
             File.Copy(filePath, outputFilePath, true);
 

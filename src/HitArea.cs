@@ -21,15 +21,12 @@ public class HitArea : MonoBehaviour {
 	public int damage_cnt;
 	float delay;
 	void Start () {
-		GameObject root = gameObject;
 		if(dmg_obj != null)
 			dmg_obj.SetActive(false);
 		if(ultimate_obj != null)
 			ultimate_obj.SetActive(false);
 		if(mask_object != null){
-			Color col = mask_object.sharedMaterial.color;
-			col = Color.white;
-			mask_object.sharedMaterial.color = col;
+			mask_object.sharedMaterial.color = Color.white;
 		}
 	}
 	
@@ -171,9 +168,9 @@ public class HitArea : MonoBehaviour {
 			int index = Random.Range(0, spread.Length);
 			for(int i = 0; i < spread.Length; i++)
 			{
-				int ss = (index + i) % spread.Length;
-				if (spread[ss].hasActiveDamagemodel() && spread[ss].damage_cnt < dmg_limit)
-					return spread[ss].Hit(full_limit);
+				int neighbourIdx = (index + i) % spread.Length;
+				if (spread[neighbourIdx].hasActiveDamagemodel() && spread[neighbourIdx].damage_cnt < dmg_limit)
+					return spread[neighbourIdx].Hit(full_limit);
 
 			}
 		}

@@ -46,16 +46,16 @@ public class MorphAnim : MonoBehaviour {
 		// only to y.
 		tmpVertices = origMesh.vertices;
 
-		Vector3[] vch = new Vector3[tmpVertices.Length];
-		for (int i = 0; i < vch.Length; i++)
+		Vector3[] morphed = new Vector3[tmpVertices.Length];
+		for (int i = 0; i < morphed.Length; i++)
 		{
-			Vector3 vector = tmpVertices[i];
-			vector.y += Mathf.Sin(Time.time * speed + tmpVertices[i].x + tmpVertices[i].y + tmpVertices[i].z) * scale;
-			vector.y += Mathf.PerlinNoise(tmpVertices[i].x + noiseWalk, tmpVertices[i].y + Mathf.Sin(Time.time*0.1f)) * noiseStrength;
+			Vector3 vertex = tmpVertices[i];
+			vertex.y += Mathf.Sin(Time.time * speed + tmpVertices[i].x + tmpVertices[i].y + tmpVertices[i].z) * scale;
+			vertex.y += Mathf.PerlinNoise(tmpVertices[i].x + noiseWalk, tmpVertices[i].y + Mathf.Sin(Time.time*0.1f)) * noiseStrength;
 
-			vch[i] = vector;
+			morphed[i] = vertex;
 		}
-		currMesh.vertices = vch;
+		currMesh.vertices = morphed;
 		currMesh.RecalculateNormals();
 	}
 

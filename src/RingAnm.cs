@@ -7,13 +7,13 @@ public class RingAnm : MonoBehaviour
     public float scl_end;
     float timer;
 
-    Vector3 scl;
+    Vector3 baseScale;
     SpriteRenderer sr;
 
     // Use this for initialization
     void Start()
     {
-        scl = transform.localScale;
+        baseScale = transform.localScale;
         sr = GetComponent<SpriteRenderer>();
     }
 
@@ -28,8 +28,7 @@ public class RingAnm : MonoBehaviour
             timer--;
         }
         // Example: timer 0.25, start 1, end 2 gives factor 1.25 and alpha 0.75.
-        Vector3 sc = scl * (scl_start * (1 - timer) + scl_end * (timer));
-        transform.localScale = sc;
+        transform.localScale = baseScale * (scl_start * (1 - timer) + scl_end * (timer));
 
         Color clr = sr.color;
         clr.a = 1 - timer;
